@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using DigitalPersona.Application.Common;
 
 namespace DPVerifyIdentity.ProSDK
 {
