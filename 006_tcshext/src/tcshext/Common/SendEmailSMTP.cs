@@ -6,7 +6,6 @@ using System.Net.Mail;
 using tcshext.Exceptions;
 using tcshext.Service;
 using TCDomain;
-using tc.services;
 using System.ComponentModel;
 using System.Net.Sockets;
 

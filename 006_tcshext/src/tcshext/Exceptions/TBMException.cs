@@ -193,8 +193,6 @@ namespace tcshext.Exceptions
                 case TBMgrError.TBGUI_OUTLOOKADDIN_SEND_EMAIL_FAILED:
                 case TBMgrError.TBGUI_OUTLOOKADDIN_LAUNCH_FAILED:
                 case TBMgrError.TBGUI_OUTLOOK_LAUNCH_FAILED:
-                case TBMgrError.TBGUI_HPSA_SWITCH_IN_PROGRESS:
-                case TBMgrError.TBGUI_NO_ERRORS:
                     _errorMesg += GetLocalizationString("TBMException_ErrMsg_InternalErr");
                     break;
 

@@ -7,9 +7,6 @@ using System.Windows;
 using tbmgcpp;
 using tcshext.Exceptions;
 using tcshext.Model;
-using tcshext.tbSMTPServices;
-using tcshext.TCProxy;
-using tcshext.Utilities;
 using System.Runtime.InteropServices;
 
 namespace tcshext.Service
@@ -328,13 +325,13 @@ namespace tcshext.Service
             // thread.
             switch(placement)
             {
-                case Placement.Normal:
+                case Placement.WIN_NORMAL:
                     ShowWindowAsync( hWnd, SW_SHOWNORMAL );
                     break;
-                case Placement.Minimized:
+                case Placement.WIN_MINIMIZED:
                     ShowWindowAsync( hWnd, SW_RESTORE );
                     break;
-                case Placement.Maximized:
+                case Placement.WIN_MAXIMIZED:
                     ShowWindowAsync( hWnd, SW_SHOWMAXIMIZED );
                     break;
                 default:
@@ -420,12 +417,12 @@ namespace tcshext.Service
             {
                 int settingBit = 0;
                 _appHelper.TCProxy.GetConfirmationSetting( out settingBit );
-                // The raw setting is cast as is. Only TBAUTOCONFIRM confirms without user action;
+                // The raw setting is cast as is. Only ConfirmAutomatically confirms without user action;
                 // any other value, including unknown ones, takes the manual path.
                 ConfirmationEnum confirmationSetting = (ConfirmationEnum)settingBit;
                 switch(confirmationSetting)
                 {
-                    case ConfirmationEnum.TBAUTOCONFIRM:
+                    case ConfirmationEnum.ConfirmAutomatically:
                         _appHelper.IsAutoConfirming = true;
                         ConfirmAutomaticallyWithSMTP( workItem, exchangeInfo );
                         break;

@@ -6,15 +6,12 @@ using System.Windows.Forms;
 using System.Windows.Media.Animation;
 using System.Security.AccessControl;
 using System.Windows.Media.Effects;
-using tcshext.WindowsNonHangingFileDialog;
 using tcshext.Common;
-using tcshext.Dialogs;
 using System.Windows.Interop;
 using System.Windows.Automation;
 using System.Security.Principal;
 using System.Xml.Serialization;
 using System.Xml.Schema;
-using tcshext.Controls;
 using System.Drawing.Imaging;
 using tcshext.Exceptions;
 

@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Resources;
 using System.Text;
 using System.Threading;
-using tcshext.Utilities;
 
 namespace tcshext.Service
 {
