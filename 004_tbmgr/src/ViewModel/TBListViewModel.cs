@@ -118,6 +118,10 @@ namespace tbmgr.ViewModel
                 return;
             }
 
+            // Shell work items are cleared once the paths are read, so the same right-click
+            // request is not handled twice.
+            _appHelper.TBProxy.ClearAllShellWorkItems();
+
             string[] paths = _workItem.content.Split(new string[] { separator }, StringSplitOptions.None)
                 .Skip(1).Select(p => p.Trim().Trim('"')).Where(p => p.Length > 0).ToArray();
             if (paths.Length == 0)
@@ -135,7 +139,7 @@ namespace tbmgr.ViewModel
             {
                 key = paths.Length > 1 ? "TBListVM_ErrMsg_SelectTBforFolders" : "TBListVM_ErrMsg_SelectTBforAFolder";
             }
-            WorkItemPrompt = _appHelper.LocalizationService.GetString(key).Replace("%1", paths[0]);
+            WorkItemPrompt = (_appHelper.LocalizationService.GetString(key) ?? "").Replace("%1", paths[0]);
             WorkItemPromptVisibility = Visibility.Visible;
         }
 
@@ -205,8 +209,6 @@ namespace tbmgr.ViewModel
                     {
                         _appHelper.TBProxy.SetTBFolders(tb.ID, paths);
                     }
-                    // The request is done, so the same right-click is not handled twice.
-                    _appHelper.TBProxy.ClearAllShellWorkItems();
                     _workItem = null;
                 }
 
