@@ -630,6 +630,36 @@ namespace LorneNo
 			public string Email;
 		}
 
+		private Microsoft.Office.Interop.Outlook.Items receivingItems;
+
+		/// <summary>
+		/// Starts MailService and its sending thread (which creates the backend proxy and publishes the
+		/// accounts), shares that proxy, and subscribes the Outlook events handled here.
+		/// </summary>
+		private void ThisAddIn_Startup(object sender, System.EventArgs e)
+		{
+			app = this.Application;
+			randObj = new Random();
+			tmpPath = Path.GetTempPath();
+			MailService.tmpPath = tmpPath;
+			MailService.initialize(this.Application, "LorneNo");
+			MailService.StartSendingThread();
+			MailService.WaitForTbmgcpp();
+			tbbkProxy = MailService.tbbkProxy;
+			string uiLocation = null;
+			if (tbbkProxy.GetOurUglyUILocation(ref uiLocation))
+			{
+				creoexepath = uiLocation + "tbmgr.exe";
+			}
+
+			this.Application.NewMailEx += new ApplicationEvents_11_NewMailExEventHandler(ReceivingItems_ItemComing);
+			objinspectors = this.Application.Inspectors;
+			objinspectors.NewInspector += new InspectorsEvents_NewInspectorEventHandler(This_InspectorsEvents_NewInspectorEventHandler);
+			this.Application.Session.Accounts.AutoDiscoverComplete += new AccountsEvents_AutoDiscoverCompleteEventHandler(AccountsEvents_AutoDiscoverCompleteEventHandler);
+			receivingItems = this.Application.Session.GetDefaultFolder(OlDefaultFolders.olFolderInbox).Items;
+			receivingItems.ItemAdd += new ItemsEvents_ItemAddEventHandler(ReceivingItems_ItemAdd);
+		}
+
 		private void ThisAddIn_Shutdown(object sender, System.EventArgs e)
 		{
 			MailService.FinishSendingThread();

@@ -19,6 +19,18 @@ namespace tbmgr.Service
         public class MailItemWrapper
         {
             Microsoft.Office.Interop.Outlook.MailItem curMailItem;
+
+            public MailItemWrapper(Microsoft.Office.Interop.Outlook.MailItem mailItem)
+            {
+                curMailItem = mailItem;
+                ItemEvents_10_Event itemEvents = (ItemEvents_10_Event)curMailItem;
+                itemEvents.AttachmentAdd += new ItemEvents_10_AttachmentAddEventHandler(This_ItemEvents_10_AttachmentAddEventHandler);
+                itemEvents.BeforeAttachmentAdd += new ItemEvents_10_BeforeAttachmentAddEventHandler(ItemEvents_10_BeforeAttachmentAddEventHandler);
+                itemEvents.BeforeAttachmentWriteToTempFile += new ItemEvents_10_BeforeAttachmentWriteToTempFileEventHandler(ItemEvents_10_BeforeAttachmentWriteToTempFileEventHandler);
+                itemEvents.BeforeAttachmentRead += new ItemEvents_10_BeforeAttachmentReadEventHandler(ItemEvents_10_BeforeAttachmentReadEventHandler);
+                itemEvents.Close += new ItemEvents_10_CloseEventHandler(ItemEvents_10_CloseEventHandler);
+                ((InspectorEvents_10_Event)curMailItem.GetInspector).PageChange += new InspectorEvents_10_PageChangeEventHandler(InspectorEvents_10_PageChangeEventHandler);
+            }
             void This_ItemEvents_10_AttachmentAddEventHandler(Microsoft.Office.Interop.Outlook.Attachment Attachment)
             {
                 MailDebug.WriteLine(Attachment.FileName + Attachment.PathName + Attachment.GetTemporaryFilePath());
@@ -950,7 +962,7 @@ namespace tbmgr.Service
 
         private static int parseWorkItemForSending(string workItem, out SendWorkItem sendItem)
         {
-            if (workItem.Contains("<OBSATEC-T-9BC1F7CD-1C60-3E2A-D528-7EC141246B08>"))
+            if (workItem.Contains("<HPTC-T-9BC1F7CD-1C60-3E2A-D528-7EC141246B08>"))
             {
                 return parseWorkItemForSendingVersion2(workItem, out sendItem);
             }
@@ -1032,10 +1044,10 @@ namespace tbmgr.Service
             string sender = lines[3];
             int greaterLeftIndex = sender.LastIndexOf('>');
             int leftIndex = sender.LastIndexOf('<');
-            if (greaterLeftIndex != -1 && leftIndex != -1)
+            if (leftIndex != -1 && greaterLeftIndex > leftIndex)
             {
-                senderName = sender.Substring(0, greaterLeftIndex);
-                sendItem.from = sender.Substring(greaterLeftIndex + 1, leftIndex - greaterLeftIndex);
+                senderName = sender.Substring(0, leftIndex).Trim();
+                sendItem.from = sender.Substring(leftIndex + 1, greaterLeftIndex - leftIndex - 1);
             }
             else
             {
@@ -1065,7 +1077,7 @@ namespace tbmgr.Service
 
             int i = 0;
 
-            i = workItem.IndexOf("<OBSATEC-T-9BC1F7CD-1C60-3E2A-D528-7EC141246B08>", i) + 1;
+            i = workItem.IndexOf("<HPTC-T-9BC1F7CD-1C60-3E2A-D528-7EC141246B08>", i) + 1;
             i = workItem.IndexOf('\n', i) + 1; 
             if (i > 0)
             {
@@ -1108,10 +1120,10 @@ namespace tbmgr.Service
             int greaterLeftIndex = sender.LastIndexOf('>');
             int leftIndex = sender.LastIndexOf('<');
 
-            if (greaterLeftIndex != -1 && leftIndex != -1)
+            if (leftIndex != -1 && greaterLeftIndex > leftIndex)
             {
-                senderName = sender.Substring(0, greaterLeftIndex);
-                sendItem.from = sender.Substring(greaterLeftIndex + 1, leftIndex - greaterLeftIndex);
+                senderName = sender.Substring(0, leftIndex).Trim();
+                sendItem.from = sender.Substring(leftIndex + 1, greaterLeftIndex - leftIndex - 1);
             }
             else
             {
