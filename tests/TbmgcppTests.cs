@@ -1,0 +1,273 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using tbmgcpp;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// tbmgcpp as tbmgr's TBProxy drives it. Each side of an exchange has its own data folder,
+    /// chosen through TB_DATA_DIR, so these tests share one collection and never run at once.
+    /// </summary>
+    [Collection("TB_DATA_DIR")]
+    public class TbmgcppTests : IDisposable
+    {
+        private readonly string _root = Path.Combine(Path.GetTempPath(), "tbmgcpp-" + Guid.NewGuid().ToString("N"));
+        private readonly string _oldDir = Environment.GetEnvironmentVariable("TB_DATA_DIR");
+        private readonly TBBackendProxy _proxy = new TBBackendProxy();
+
+        public TbmgcppTests()
+        {
+            Side("owner");
+            Assert.Equal(0, _proxy.SetComponent());
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("TB_DATA_DIR", _oldDir);
+            _proxy.Dispose();
+            try { Directory.Delete(_root, true); } catch (IOException) { }
+        }
+
+        private void Side(string name)
+        {
+            Environment.SetEnvironmentVariable("TB_DATA_DIR", Path.Combine(_root, name));
+        }
+
+        private string Dir(string name)
+        {
+            return Directory.CreateDirectory(Path.Combine(_root, name)).FullName;
+        }
+
+        private string Write(string name, string text)
+        {
+            string file = Path.Combine(Dir("mail"), name);
+            File.WriteAllText(file, text);
+            return file;
+        }
+
+        private dBTB NewTB(string name)
+        {
+            dBTB tb = null;
+            Assert.Equal(0, _proxy.CreateTrustBoundary(name, "", ref tb));
+            return tb;
+        }
+
+        private int Status(string path)
+        {
+            ValueType v = 0;
+            Assert.Equal(0, _proxy.GetPathStatus(path, ref v));
+            return (int)v;
+        }
+
+        [Fact]
+        public void Exchange_InviteAcceptVerifyConfirmComplete_MakesBothSidesMembers()
+        {
+            _proxy.SetTbOwnerSettings("Olga Owner", "olga@example.org");
+            dBTB tb = NewTB("Project");
+            uiUserContact ivan = null, petra = null;
+            _proxy.CreateContact("Ivan", "ivan@example.org", enContactChannelType.ECCH_EMAIL, ref ivan);
+            _proxy.CreateContact("Petra", "petra@example.org", enContactChannelType.ECCH_EMAIL, ref petra);
+            TBMLetter invitation = null;
+            Assert.Equal(0, _proxy.TBInvite(tb, ref invitation, ivan, null, petra));
+            Assert.Equal(2, invitation.invitationIds.Length);
+            Assert.Equal("ivan@example.org;petra@example.org", invitation.to);
+            string shared = Path.Combine(Dir("shared"), "plan.txt");
+            File.WriteAllText(shared, "the plan");
+            Assert.Equal(0, _proxy.SpotEncrypt(tb.tbId, new[] { shared }));
+
+            // The invitee reads the .tmi, accepts and reads out her verification code.
+            Side("invitee");
+            _proxy.SetTbOwnerSettings("Petra P", "petra@example.org");
+            dBWorkItem item = null;
+            uiTBExchangeInfo info = null;
+            Assert.Equal(0, _proxy.TBSetupFromFile(Write("Project.tmi", "Subject: invitation\n" + invitation.attachment), ref item, ref info));
+            Assert.Equal(enExchangeStatus.ES_NEW_INVITATION, info.invitation.state);
+            Assert.Equal(-1, info.tb.tbId);
+            Assert.Equal("petra@example.org", info.invitee.channels.Last().address);
+            TBMLetter acceptance = null;
+            Assert.Equal(0, _proxy.TBAccept(info, item.content, ref acceptance));
+            Assert.Equal(enEmailType.TB_EMAIL_ACCEPTANCE, acceptance.type);
+            Assert.Equal("olga@example.org", acceptance.to);
+            dBTB[] joined = null;
+            _proxy.GetTrustBoundaries(0, ref joined);
+            long joinedId = Assert.Single(joined).tbId;
+            string code = null;
+            Assert.Equal(0, _proxy.GenerateTBInvitationOOBCheck(joinedId, ref code));
+            Assert.Equal(5, code.Split(' ').Length);
+            Assert.NotEqual(0, _proxy.SpotEncrypt(0, new[] { shared }));
+
+            // The owner requires the code: a wrong one is refused and the acceptance stays pending.
+            Side("owner");
+            Assert.Equal(0, _proxy.SetIntSettings(enTBIntSetting.SETTINGS_TBMGR_CONFIRMATION, 2));
+            Assert.Equal(0, _proxy.TBSetupFromFile(Write("Project.tma", acceptance.attachment), ref item, ref info));
+            Assert.Equal(enExchangeStatus.ES_NEW_ACCEPTANCE, info.invitation.state);
+            string wrong = code.StartsWith("Zulu") ? "Yankee Zulu Zulu Zulu Zulu" : "Zulu Zulu Zulu Zulu Zulu";
+            TBMLetter confirmation = null;
+            Assert.Equal(-10216, _proxy.TBConfirm(item.content, wrong, ref confirmation));
+            Assert.Equal(-10216, _proxy.TBConfirm(item.content, null, ref confirmation));
+            Assert.Equal(0, _proxy.TBSetupFromDatabase(item, ref info));
+            Assert.Equal(enExchangeStatus.ES_NEW_ACCEPTANCE, info.invitation.state);
+            uiTBMember[] members = null;
+            _proxy.ListMembers(tb.tbId, ref members);
+            Assert.Empty(members);
+            Assert.Equal(0, _proxy.TBConfirm(item.content, code.ToUpperInvariant(), ref confirmation));
+            Assert.Equal(enEmailType.TB_EMAIL_CONFIRMATION, confirmation.type);
+            TBMLetter again = null;
+            Assert.Equal(-10207, _proxy.TBConfirm(item.content, code, ref again));
+            _proxy.ListMembers(tb.tbId, ref members);
+            Assert.Equal("petra@example.org", Assert.Single(members).channels.Last().address);
+
+            // The invitee completes the confirmation and can read the group's files.
+            Side("invitee");
+            Assert.Equal(0, _proxy.TBSetupFromFile(Write("Project.tmc", confirmation.attachment), ref item, ref info));
+            Assert.Equal(enExchangeStatus.ES_NEW_CONFIRMED, info.invitation.state);
+            uiConfirmationInfo done = null;
+            Assert.Equal(0, _proxy.TBCompleteConfirmation(item.content, ref done));
+            _proxy.ListMembers(joinedId, ref members);
+            Assert.Equal("olga@example.org", Assert.Single(members).channels.Last().address);
+            uiTBRepository[] repos = null;
+            _proxy.GetAllUITBRepository(ref repos);
+            Assert.Contains(repos, r => r.dbTb.tbId == joinedId && r.memberStatus == enMemberShipOrInvitationStatus.TB_MEMBER);
+            Assert.Equal(0, _proxy.SpotEncrypt(0, new[] { shared }));
+            Assert.Equal("the plan", File.ReadAllText(shared));
+        }
+
+        [Fact]
+        public void Invitation_ForSomeoneElse_IsNotTakenWhenSeveralAreInvited()
+        {
+            dBTB tb = NewTB("Two");
+            uiUserContact a = null, b = null;
+            _proxy.CreateContact("A", "a@example.org", enContactChannelType.ECCH_EMAIL, ref a);
+            _proxy.CreateContact("B", "b@example.org", enContactChannelType.ECCH_EMAIL, ref b);
+            TBMLetter invitation = null;
+            _proxy.TBInvite(tb, ref invitation, a, b);
+
+            Side("stranger");
+            _proxy.SetTbOwnerSettings("C", "c@example.org");
+            uiTBExchangeInfo info = null;
+            Assert.Equal(-10208, _proxy.TBSetupFromCode(invitation.attachment, ref info));
+        }
+
+        [Fact]
+        public void Folder_EncryptedAndDecrypted_KeepsItsBytesAndReportsStatus()
+        {
+            dBTB tb = NewTB("Files");
+            string folder = Dir("docs");
+            string file = Path.Combine(folder, "a.bin");
+            byte[] bytes = Enumerable.Range(0, 1000).Select(i => (byte)(i * 7)).ToArray();
+            File.WriteAllBytes(file, bytes);
+            string outside = Path.Combine(Dir("other"), "b.txt");
+            File.WriteAllText(outside, "plain");
+            Assert.Equal(9, Status(outside));
+            Assert.Equal(6, Status(Path.GetDirectoryName(outside)));
+
+            Assert.Equal(0, _proxy.SetTBFolders(tb.tbId, new[] { folder }));
+            Assert.NotEqual(bytes, File.ReadAllBytes(file));
+            Assert.Equal(8, Status(file));
+            Assert.Equal(3, Status(folder));
+            uiFolder[] folders = null;
+            _proxy.GetTBFolders(tb.tbId, ref folders);
+            Assert.Equal(1, Assert.Single(folders).progressFiles);
+            Assert.Equal(0, folders[0].toBeConvertedFiles);
+
+            Assert.Equal(0, _proxy.RemoveTBFolders(new[] { folder }));
+            Assert.Equal(bytes, File.ReadAllBytes(file));
+            Assert.Equal(9, Status(file));
+            Assert.Equal(6, Status(folder));
+        }
+
+        [Fact]
+        public void Folder_Change_RaisesChangeInFolderOnTheNotificationThread()
+        {
+            dBTB tb = NewTB("Watched");
+            string folder = Dir("watched");
+            _proxy.SetTBFolders(tb.tbId, new[] { folder });
+            uiFolder[] folders = null;
+            _proxy.GetTBFolders(tb.tbId, ref folders);
+            ManualResetEvent seen = new ManualResetEvent(false);
+            tbNotificationItem got = null;
+            eventHappened handler = n => { got = n; seen.Set(); };
+            _proxy.GetBackendNotifier().OnEvent += handler;
+            try
+            {
+                _proxy.CreateNotificationList();
+                _proxy.CreateNotificationThread();
+                Thread.Sleep(1500);
+                File.WriteAllText(Path.Combine(folder, "new.txt"), "x");
+                Assert.True(seen.WaitOne(10000));
+                Assert.Equal(tbNotificationItem.enType.NT_CHANGE_IN_FOLDER, got.type);
+                Assert.Equal(folders[0].folderId.ToString(), got.parameters[1]);
+            }
+            finally
+            {
+                _proxy.DestroyNotificationThread();
+                _proxy.GetBackendNotifier().OnEvent -= handler;
+            }
+        }
+
+        [Fact]
+        public void WorkItem_AppendedListedAndRemoved()
+        {
+            dBWorkItem item = null;
+            Assert.Equal(0, _proxy.AppendWorkItem(enWorkItemType.TBCMDLINE_SPOTENCFILE, "-spotencfile x", ref item));
+            dBWorkItem[] items = null;
+            Assert.Equal(0, _proxy.ListWorkItems(item.workItemId, ref items));
+            Assert.Equal("-spotencfile x", Assert.Single(items).content);
+            Assert.Equal(enWorkItemType.TBCMDLINE_SPOTENCFILE, items[0].type);
+            Assert.Equal(0, _proxy.RemoveWorkItem(item.workItemId));
+            _proxy.ListWorkItems(0, ref items);
+            Assert.Empty(items);
+            Assert.True(_proxy.RemoveWorkItem(item.workItemId) < 0);
+        }
+
+        [Fact]
+        public void Backup_RestoredOnlyWithItsPassword()
+        {
+            NewTB("Kept");
+            string file = Path.Combine(Dir("backup"), "db.tsb");
+            Assert.Equal(0, _proxy.BackupDB(file, "s3cret"));
+            dBTB[] tbs = null;
+            _proxy.GetTrustBoundaries(0, ref tbs);
+            TBMLetter letter = null;
+            _proxy.TBDeletion(tbs[0].tbId, ref letter);
+            NewTB("Later");
+
+            Assert.Equal(-10259, _proxy.RestoreDB(file, "wrong"));
+            _proxy.GetTrustBoundaries(0, ref tbs);
+            Assert.Equal("Later", Assert.Single(tbs).name);
+            Assert.Equal(0, _proxy.RestoreDB(file, "s3cret"));
+            _proxy.GetTrustBoundaries(0, ref tbs);
+            Assert.Equal("Kept", Assert.Single(tbs).name);
+        }
+
+        [Fact]
+        public void Licence_CodeRefusedAndFreeLimitsApply()
+        {
+            Assert.Equal(-934, _proxy.SetLicence("ABCD-EFGH-IJKL"));
+            ValueType type = 0;
+            Assert.Equal(0, _proxy.GetLicenceType(ref type, true));
+            Assert.Equal(2, (int)type);
+            Assert.True(_proxy.CanCreateTBs(1));
+            NewTB("One");
+            NewTB("Two");
+            NewTB("Three");
+            Assert.False(_proxy.CanCreateTBs(1));
+        }
+
+        [Fact]
+        public void NamedEvent_CreatedThenOpenedIsTheSameEvent()
+        {
+            EventWaitHandle created = null, opened = null;
+            Assert.Equal(-9100, _proxy.OpenNamedEventHandler(ref opened, (uint)enTBMgrEventHandle.EVENT_OUTLOOKADDIN_SENTMAIL));
+            Assert.Equal(0, _proxy.CreateNamedEventHandler(ref created, 0));
+            Assert.Equal(0, _proxy.OpenNamedEventHandler(ref opened, 0));
+            opened.Set();
+            Assert.True(created.WaitOne(1000));
+            created.Close();
+            opened.Close();
+        }
+    }
+}
