@@ -1,0 +1,228 @@
+// Tests of tcshext, the helper that the Explorer verbs and the exchange files start: the jobs
+// that run without WPF (exchange file, folder removal, SMTP sending), through the helper's own
+// classes. Its windows, view models and App need WPF and are not loaded here.
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using tbmgcpp;
+using TCDomain;
+using tcshext;
+using tcshext.Exceptions;
+using tcshext.Service;
+using Xunit;
+
+namespace Tests
+{
+    [Collection("TB_DATA_DIR")]
+    public class TcshextTests : IDisposable
+    {
+        private readonly string _root;
+
+        public TcshextTests()
+        {
+            // The helper's localization needs a named culture (the invariant one has no language).
+            CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-US");
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
+            _root = Path.Combine(Path.GetTempPath(), "tcshext-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(_root);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("TB_DATA_DIR", null);
+            try { Directory.Delete(_root, true); } catch { }
+        }
+
+        /// <summary>
+        /// Points the engine at one side's data folder and gives that side its owner.
+        /// </summary>
+        private TBBackendProxy Side(string name)
+        {
+            Environment.SetEnvironmentVariable("TB_DATA_DIR", Path.Combine(_root, name));
+            TBBackendProxy proxy = new TBBackendProxy();
+            Assert.True(proxy.SetComponent() >= 0);
+            Assert.True(proxy.SetTbOwnerSettings(name, name + "@example.test") >= 0);
+            return proxy;
+        }
+
+        private string WriteFile(string name, string text)
+        {
+            string file = Path.Combine(_root, name);
+            File.WriteAllText(file, text);
+            return file;
+        }
+
+        [Fact]
+        public void TmcFileCompletesTheInviteesMembershipAndIsDeleted()
+        {
+            TBBackendProxy owner = Side("owner");
+            dBTB tb = null;
+            Assert.True(owner.CreateTrustBoundary("Projects", "", ref tb) >= 0);
+            uiUserContact invitee = null;
+            Assert.True(owner.CreateContact("invitee", "invitee@example.test", enContactChannelType.ECCH_EMAIL, ref invitee) >= 0);
+            TBMLetter invitation = null;
+            Assert.True(owner.TBInvite(tb, ref invitation, invitee) >= 0);
+
+            TBBackendProxy inviteeSide = Side("invitee");
+            string tmi = WriteFile("Projects.tmi", invitation.attachment);
+            dBWorkItem workItem = null;
+            uiTBExchangeInfo exchangeInfo = null;
+            Assert.True(inviteeSide.TBSetupFromFile(tmi, ref workItem, ref exchangeInfo) >= 0);
+            TBMLetter acceptance = null;
+            Assert.True(inviteeSide.TBAccept(exchangeInfo, workItem.content, ref acceptance) >= 0);
+
+            Side("owner");
+            Assert.True(owner.TBSetupFromFile(WriteFile("Projects.tma", acceptance.attachment), ref workItem, ref exchangeInfo) >= 0);
+            TBMLetter confirmation = null;
+            Assert.True(owner.TBConfirm(workItem.content, null, ref confirmation) >= 0);
+
+            Side("invitee");
+            string tmc = WriteFile("Projects.tmc", confirmation.attachment);
+            AppHelper appHelper = new AppHelper();
+            Assert.Equal(TBMgrError.TBGUI_SUCCESS, appHelper.CommandLineService.ExecuteCommand("-tmc\"" + tmc + "\""));
+
+            Assert.False(File.Exists(tmc));
+            uiTBRepository[] repositories = null;
+            Assert.True(inviteeSide.GetAllUITBRepository(ref repositories) >= 0);
+            Assert.Contains(repositories, r => r.dbTb.name == "Projects" && r.memberStatus == enMemberShipOrInvitationStatus.TB_MEMBER);
+        }
+
+        [Fact]
+        public void RemovingTwoFoldersOfATBDecryptsTheirFiles()
+        {
+            TBBackendProxy owner = Side("folders");
+            string[] folders = { Path.Combine(_root, "a"), Path.Combine(_root, "b") };
+            foreach (string folder in folders)
+            {
+                Directory.CreateDirectory(folder);
+                File.WriteAllText(Path.Combine(folder, "note.txt"), "plain text of " + folder);
+            }
+            dBTB tb = null;
+            Assert.True(owner.CreateTrustBoundary("Shared", "", ref tb) >= 0);
+            Assert.True(owner.SetTBFolders(tb.tbId, folders) >= 0);
+            Assert.NotEqual("plain text of " + folders[0], File.ReadAllText(Path.Combine(folders[0], "note.txt")));
+
+            // -detachtb{…} splits its paths like this, then asks for the Windows password (a WPF
+            // window) before RemoveTBFolders, so the removal is run from here.
+            AppHelper appHelper = new AppHelper();
+            string commandLine = "-detachtb{5710B31F-DE92-4F8F-861B-B8739DCB0577}" + string.Join("{5710B31F-DE92-4F8F-861B-B8739DCB0577}", folders);
+            string[] paths = commandLine.Split(new string[] { "{5710B31F-DE92-4F8F-861B-B8739DCB0577}" }, StringSplitOptions.None).Skip(1).ToArray();
+            Assert.Equal(TBMgrError.TBGUI_SUCCESS, appHelper.TCProxy.RemoveTBFolders(paths));
+
+            foreach (string folder in folders)
+            {
+                Assert.Equal("plain text of " + folder, File.ReadAllText(Path.Combine(folder, "note.txt")));
+            }
+            uiFolder[] left = null;
+            owner.GetTBFolders(tb.tbId, ref left);
+            Assert.True(left == null || left.Length == 0);
+        }
+
+        private static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private static tbdistchannelinfo Mail(int port)
+        {
+            tbdistchannelinfo info = new tbdistchannelinfo();
+            info.hostName = "127.0.0.1";
+            info.port = port;
+            info.useSSL = false;
+            info.userName = "owner@example.test";
+            info.password = "";
+            info.from = "owner@example.test";
+            info.to = "invitee@example.test";
+            info.subject = "Confirmed Projects group";
+            info.htmlemailbody = "<p>You are a member of Projects.</p>";
+            info.textemailbody = "You are a member of Projects.";
+            info.fileContent = "CONFIRMATION-CODE-0123456789";
+            info.fileName = "Projects.tmc";
+            return info;
+        }
+
+        [Fact]
+        public void SendEmailSMTPDeliversTheMailWithItsAttachment()
+        {
+            int port = FreePort();
+            string mailbox = Path.Combine(_root, "mailbox");
+            Process server = Process.Start(new ProcessStartInfo("/usr/bin/python3",
+                "-m aiosmtpd -n -l 127.0.0.1:" + port + " -c aiosmtpd.handlers.Mailbox " + mailbox)
+            { UseShellExecute = false });
+            try
+            {
+                for (int i = 0; i < 100 && !Listening(port); i++)
+                {
+                    Thread.Sleep(100);
+                }
+                Side("mail");
+                AppHelper appHelper = new AppHelper();
+                EmailBySMTPEventArgs result = null;
+                ManualResetEvent done = new ManualResetEvent(false);
+                EmailBySMTPEventPublisher.EmailBySMTPEventDelegate onSent = (from, args) => { result = args; done.Set(); };
+                appHelper.TBEventService.emailBySMTPEventPublisher.emailBySMTPEvent += onSent;
+                SynchronizationContext context = SynchronizationContext.Current;
+                // The completion comes on a pool thread, not on the test runner's context.
+                SynchronizationContext.SetSynchronizationContext(null);
+                try
+                {
+                    Assert.Equal(TBMgrError.TBGUI_SUCCESS, new tcshext.Common.SendEmailSMTP(Mail(port), appHelper).SendEmail());
+                    Assert.True(done.WaitOne(30000));
+                }
+                finally
+                {
+                    SynchronizationContext.SetSynchronizationContext(context);
+                    appHelper.TBEventService.emailBySMTPEventPublisher.emailBySMTPEvent -= onSent;
+                }
+                Assert.True(result.isSuccess);
+
+                string[] messages = Directory.GetFiles(Path.Combine(mailbox, "new"));
+                Assert.Single(messages);
+                string message = File.ReadAllText(messages[0]);
+                Assert.Contains("Projects.tmc", message);
+                Assert.Contains(Convert.ToBase64String(Encoding.UTF8.GetBytes("CONFIRMATION-CODE-0123456789")), message);
+                Assert.Contains("invitee@example.test", message);
+            }
+            finally
+            {
+                server.Kill();
+                server.WaitForExit();
+            }
+        }
+
+        private static bool Listening(int port)
+        {
+            try
+            {
+                using (TcpClient client = new TcpClient())
+                {
+                    client.Connect("127.0.0.1", port);
+                    return true;
+                }
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
+        [Fact]
+        public void SendEmailSMTPToAClosedPortGivesTheSMTPTestError()
+        {
+            Side("closed");
+            AppHelper appHelper = new AppHelper();
+            TBMException e = Assert.Throws<TBMException>(() => new tcshext.Common.SendEmailSMTP(Mail(FreePort()), appHelper).SendEmail());
+            Assert.Equal(TBMgrError.TBGUI_SMTP_TEST_EMAIL_FAILED, e.ErrorCode);
+        }
+    }
+}
