@@ -1,6 +1,6 @@
 // Stands in for the native engine's database: one data folder shared by tbmgr, tcshext and the
 // Outlook add-in (environment variable TB_DATA_DIR, default %LOCALAPPDATA%\TrustBoundaries),
-// read and written as one XML file under a lock, plus the engine's file encryption (AES with the
+// read and written as one XML file under a lock (a byte lock on tbdata.lock), plus the engine's file encryption (AES with the
 // group key) and the text layout of its exchange codes.
 using System;
 using System.Collections.Generic;
@@ -153,7 +153,7 @@ namespace tbmgcpp.Engine
 
         /// <summary>
         /// Loads the database, runs f and saves when asked, holding the in-process lock and an
-        /// exclusive lock file so the other programs wait.
+        /// byte lock on the lock file so the other programs wait.
         /// </summary>
         private static T Run<T>(Func<TBDatabase, T> f, bool save)
         {
@@ -196,18 +196,22 @@ namespace tbmgcpp.Engine
             }
         }
 
+        /// <summary>Locks the first byte of the lock file, which the other processes wait for.</summary>
         private static FileStream OpenLock(string path)
         {
+            FileStream s = new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
             for (int i = 0; ; ++i)
             {
                 try
                 {
-                    return new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+                    s.Lock(0, 1);
+                    return s;
                 }
                 catch (IOException)
                 {
                     if (i > 200)
                     {
+                        s.Dispose();
                         throw;
                     }
                     Thread.Sleep(50);
