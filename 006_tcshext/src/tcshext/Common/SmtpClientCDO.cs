@@ -92,6 +92,7 @@ namespace tcshext.Common
 			this._message = message;
 			this._userState = userState;
 			_worker = new System.ComponentModel.BackgroundWorker();
+			_worker.WorkerSupportsCancellation = true;
 			_worker.DoWork += new System.ComponentModel.DoWorkEventHandler(BgDoWork);
 			_worker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(BgWorkDone);
 			_worker.RunWorkerAsync();
