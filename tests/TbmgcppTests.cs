@@ -212,10 +212,11 @@ namespace Tests
         public void WorkItem_AppendedListedAndRemoved()
         {
             dBWorkItem item = null;
-            Assert.Equal(0, _proxy.AppendWorkItem(enWorkItemType.TBCMDLINE_SPOTENCFILE, "-spotencfile x", ref item));
+            string content = "0\r\n1 2 \nname<HPTCname13658>a@b\u0001\n";
+            Assert.Equal(0, _proxy.AppendWorkItem(enWorkItemType.TBCMDLINE_SPOTENCFILE, content, ref item));
             dBWorkItem[] items = null;
             Assert.Equal(0, _proxy.ListWorkItems(item.workItemId, ref items));
-            Assert.Equal("-spotencfile x", Assert.Single(items).content);
+            Assert.Equal(content, Assert.Single(items).content);
             Assert.Equal(enWorkItemType.TBCMDLINE_SPOTENCFILE, items[0].type);
             Assert.Equal(0, _proxy.RemoveWorkItem(item.workItemId));
             _proxy.ListWorkItems(0, ref items);

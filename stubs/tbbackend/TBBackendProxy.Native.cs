@@ -815,7 +815,8 @@ namespace tbmgcpp
             }
             TBMLetter l = new TBMLetter(TBName(t), string.Join(";", to.Select(c => c.Email)), Sender(db), code.ToString(), type, ids[0]);
             l.invitationIds = ids.ToArray();
-            l.recipients = string.Concat(to.Select(c => c.Name + "\u0001" + c.Email + "\u0002"));
+            // The add-in's layout: name<HPTCname13658>address, entries joined by <HPTCrecipients13658>.
+            l.recipients = string.Join("<HPTCrecipients13658>", to.Select(c => c.Name + "<HPTCname13658>" + c.Email));
             return l;
         }
 

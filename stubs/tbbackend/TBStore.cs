@@ -9,6 +9,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
+using System.Xml;
 using System.Xml.Serialization;
 
 namespace tbmgcpp.Engine
@@ -169,10 +170,7 @@ namespace tbmgcpp.Engine
                     if (save)
                     {
                         string tmp = file + ".tmp";
-                        using (FileStream s = File.Create(tmp))
-                        {
-                            _serializer.Serialize(s, db);
-                        }
+                        File.WriteAllBytes(tmp, Serialize(db));
                         if (File.Exists(file))
                         {
                             File.Delete(file);
@@ -190,10 +188,7 @@ namespace tbmgcpp.Engine
             {
                 return new TBDatabase();
             }
-            using (FileStream s = File.OpenRead(file))
-            {
-                return (TBDatabase)_serializer.Deserialize(s);
-            }
+            return Deserialize(File.ReadAllBytes(file));
         }
 
         /// <summary>Locks the first byte of the lock file, which the other processes wait for.</summary>
@@ -222,17 +217,20 @@ namespace tbmgcpp.Engine
         public static byte[] Serialize(TBDatabase db)
         {
             using (MemoryStream m = new MemoryStream())
+            using (XmlWriter w = XmlWriter.Create(m, new XmlWriterSettings { CheckCharacters = false, Indent = true, NewLineHandling = NewLineHandling.Entitize }))
             {
-                _serializer.Serialize(m, db);
+                _serializer.Serialize(w, db);
+                w.Flush();
                 return m.ToArray();
             }
         }
 
         public static TBDatabase Deserialize(byte[] data)
         {
-            using (MemoryStream m = new MemoryStream(data))
+            // Mail contents may hold control characters; line ends are kept as written.
+            using (XmlReader r = XmlReader.Create(new MemoryStream(data), new XmlReaderSettings { CheckCharacters = false }))
             {
-                return (TBDatabase)_serializer.Deserialize(m);
+                return (TBDatabase)_serializer.Deserialize(r);
             }
         }
 
