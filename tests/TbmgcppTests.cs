@@ -151,6 +151,58 @@ namespace Tests
             Assert.Equal(-10208, _proxy.TBSetupFromCode(invitation.attachment, ref info));
         }
 
+        /// <summary>Runs the whole exchange for one contact with automatic confirmation, back on the owner's side.</summary>
+        private void Enrol(dBTB tb, uiUserContact contact, string side)
+        {
+            TBMLetter letter = null;
+            _proxy.TBInvite(tb, ref letter, contact);
+            Side(side);
+            _proxy.SetTbOwnerSettings(contact.name, contact.channels[0].address);
+            uiTBExchangeInfo info = null;
+            _proxy.TBSetupFromCode(letter.attachment, ref info);
+            Assert.Equal(0, _proxy.TBAccept(info, letter.attachment, ref letter));
+            Side("owner");
+            Assert.Equal(0, _proxy.TBConfirm(letter.attachment, null, ref letter));
+            Side(side);
+            uiConfirmationInfo done = null;
+            Assert.Equal(0, _proxy.TBCompleteConfirmation(letter.attachment, ref done));
+            Side("owner");
+        }
+
+        [Fact]
+        public void RemoveMember_MovesTheGroupToANewKeyAndInvitesTheOthers()
+        {
+            dBTB tb = NewTB("Team");
+            string folder = Dir("team");
+            string file = Path.Combine(folder, "a.txt");
+            File.WriteAllText(file, "secret");
+            _proxy.SetTBFolders(tb.tbId, new[] { folder });
+            uiUserContact ivan = null, petra = null;
+            _proxy.CreateContact("Ivan", "ivan@example.org", enContactChannelType.ECCH_EMAIL, ref ivan);
+            _proxy.CreateContact("Petra", "petra@example.org", enContactChannelType.ECCH_EMAIL, ref petra);
+            Enrol(tb, ivan, "ivan");
+            Enrol(tb, petra, "petra");
+
+            dBTB newTb = null;
+            TBMLetter letter = null;
+            Assert.Equal(0, _proxy.TBRemoveMember(tb.tbId, "Team", ref newTb, ref letter, ivan));
+            Assert.Equal(enEmailType.TB_EMAIL_REMOVE_MEMBER, letter.type);
+            Assert.Equal("petra@example.org", letter.to);
+            dBTB[] tbs = null;
+            _proxy.GetTrustBoundaries(0, ref tbs);
+            Assert.Equal(newTb.tbId, Assert.Single(tbs).tbId);
+            uiFolder[] folders = null;
+            _proxy.GetTBFolders(newTb.tbId, ref folders);
+            Assert.Single(folders);
+            Assert.Equal(8, Status(file));
+
+            Side("ivan");
+            Assert.NotEqual(0, _proxy.SpotEncrypt(0, new[] { file }));
+            Side("owner");
+            Assert.Equal(0, _proxy.SpotEncrypt(0, new[] { file }));
+            Assert.Equal("secret", File.ReadAllText(file));
+        }
+
         [Fact]
         public void Folder_EncryptedAndDecrypted_KeepsItsBytesAndReportsStatus()
         {
