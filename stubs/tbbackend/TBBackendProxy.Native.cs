@@ -815,8 +815,8 @@ namespace tbmgcpp
             }
             TBMLetter l = new TBMLetter(TBName(t), string.Join(";", to.Select(c => c.Email)), Sender(db), code.ToString(), type, ids[0]);
             l.invitationIds = ids.ToArray();
-            // The add-in's layout: name<HPTCname13658>address, entries joined by <HPTCrecipients13658>.
-            l.recipients = string.Join("<HPTCrecipients13658>", to.Select(c => c.Name + "<HPTCname13658>" + c.Email));
+            // The add-in's layout: name<HPTCname13658>address<HPTCrecipients13658> per entry.
+            l.recipients = string.Concat(to.Select(c => c.Name + "<HPTCname13658>" + c.Email + "<HPTCrecipients13658>"));
             return l;
         }
 
