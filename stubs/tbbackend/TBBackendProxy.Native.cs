@@ -1359,10 +1359,10 @@ namespace tbmgcpp
             });
         }
 
-        /// <summary>The owner's name and addresses, newest last; empty until set.</summary>
+        /// <summary>The owner's name ("" until set) and addresses, newest last; no address gives null channels.</summary>
         public int GetTbOwnerSettings(ref uiOwnerSettings owner)
         {
-            owner = TBStore.Read(db => new uiOwnerSettings { ownername = db.OwnerName ?? "", channels = db.OwnerChannels.ToArray() });
+            owner = TBStore.Read(db => new uiOwnerSettings { ownername = db.OwnerName ?? "", channels = db.OwnerChannels.Count > 0 ? db.OwnerChannels.ToArray() : null });
             return OK;
         }
 
@@ -1614,9 +1614,25 @@ namespace tbmgcpp
             }
         }
 
+        private static readonly string[] OfficeVersions = { "16.0", "15.0", "14.0", "12.0" };
+
+        /// <summary>Outlook 2010 and later record their bitness.</summary>
         public bool Hasx64outlook()
         {
-            return Environment.Is64BitOperatingSystem && HasKey(Registry.LocalMachine, @"Software\Microsoft\Office\Outlook\Bitness") && !HasKey(Registry.LocalMachine, @"Software\Wow6432Node\Microsoft\Office\Outlook");
+            return OfficeVersions.Any(v =>
+            {
+                try
+                {
+                    using (RegistryKey k = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Office\" + v + @"\Outlook"))
+                    {
+                        return k != null && "x64".Equals(k.GetValue("Bitness"));
+                    }
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
+            });
         }
 
         public bool HasOutlookInstalled()
@@ -1631,7 +1647,7 @@ namespace tbmgcpp
 
         public int SetOutlook2007Registry()
         {
-            using (RegistryKey k = OpenKey(@"Software\Microsoft\Office\Outlook\Security", true))
+            using (RegistryKey k = OpenKey(@"Software\Microsoft\Office\12.0\Outlook\Security", true))
             {
                 if (k == null)
                 {
@@ -1656,16 +1672,24 @@ namespace tbmgcpp
             }
         }
 
+        /// <summary>Clears Outlook's list of disabled add-ins, so it loads the add-in again.</summary>
         public void ForceOutlookIntegrationCheck()
         {
-            using (RegistryKey k = OpenKey(@"Software\Microsoft\Office\Outlook\Resiliency\DisabledItems", true))
+            foreach (string version in OfficeVersions)
             {
-                if (k != null)
+                try
                 {
-                    foreach (string v in k.GetValueNames())
+                    using (RegistryKey k = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Office\" + version + @"\Outlook\Resiliency", true))
                     {
-                        k.DeleteValue(v, false);
+                        if (k != null)
+                        {
+                            k.DeleteSubKeyTree("DisabledItems", false);
+                        }
                     }
+                }
+                catch (Exception)
+                {
+                    // Not allowed here: Outlook keeps its list.
                 }
             }
         }
