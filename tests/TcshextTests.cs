@@ -133,7 +133,7 @@ namespace Tests
             return port;
         }
 
-        private static tbdistchannelinfo Mail(int port)
+        private static tbdistchannelinfo Mail(int port, long invitationId)
         {
             tbdistchannelinfo info = new tbdistchannelinfo();
             info.hostName = "127.0.0.1";
@@ -148,7 +148,48 @@ namespace Tests
             info.textemailbody = "You are a member of Projects.";
             info.fileContent = "CONFIRMATION-CODE-0123456789";
             info.fileName = "Projects.tmc";
+            info.invitationId = invitationId;
             return info;
+        }
+
+        /// <summary>
+        /// An invitation on the "mail" side, whose mail status the SMTP sends report.
+        /// </summary>
+        private long Invitation(out TBBackendProxy proxy)
+        {
+            proxy = Side("mail");
+            dBTB tb = null;
+            Assert.True(proxy.CreateTrustBoundary("Projects", "", ref tb) >= 0);
+            uiUserContact invitee = null;
+            Assert.True(proxy.CreateContact("invitee", "invitee@example.test", enContactChannelType.ECCH_EMAIL, ref invitee) >= 0);
+            TBMLetter letter = null;
+            Assert.True(proxy.TBInvite(tb, ref letter, invitee) >= 0);
+            return letter.invitationIds[0];
+        }
+
+        /// <summary>
+        /// Sends asynchronously, as the helper does, and waits for the completion event.
+        /// </summary>
+        private static EmailBySMTPEventArgs SendAndWait(AppHelper appHelper, tbdistchannelinfo info)
+        {
+            EmailBySMTPEventArgs result = null;
+            ManualResetEvent done = new ManualResetEvent(false);
+            EmailBySMTPEventPublisher.EmailBySMTPEventDelegate onSent = (from, args) => { result = args; done.Set(); };
+            appHelper.TBEventService.emailBySMTPEventPublisher.emailBySMTPEvent += onSent;
+            SynchronizationContext context = SynchronizationContext.Current;
+            // The completion comes on a pool thread, not on the test runner's context.
+            SynchronizationContext.SetSynchronizationContext(null);
+            try
+            {
+                Assert.Equal(TBMgrError.TBGUI_SUCCESS, new tcshext.Common.SendEmailSMTP(info, appHelper).SendEmail());
+                Assert.True(done.WaitOne(30000));
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+                appHelper.TBEventService.emailBySMTPEventPublisher.emailBySMTPEvent -= onSent;
+            }
+            return result;
         }
 
         [Fact]
@@ -165,27 +206,13 @@ namespace Tests
                 {
                     Thread.Sleep(100);
                 }
-                Side("mail");
+                TBBackendProxy proxy;
+                long invitationId = Invitation(out proxy);
                 AppHelper appHelper = new AppHelper();
-                EmailBySMTPEventArgs result = null;
-                ManualResetEvent done = new ManualResetEvent(false);
-                EmailBySMTPEventPublisher.EmailBySMTPEventDelegate onSent = (from, args) => { result = args; done.Set(); };
-                appHelper.TBEventService.emailBySMTPEventPublisher.emailBySMTPEvent += onSent;
-                SynchronizationContext context = SynchronizationContext.Current;
-                // The completion comes on a pool thread, not on the test runner's context.
-                SynchronizationContext.SetSynchronizationContext(null);
-                try
-                {
-                    Assert.Equal(TBMgrError.TBGUI_SUCCESS, new tcshext.Common.SendEmailSMTP(Mail(port), appHelper).SendEmail());
-                    Assert.True(done.WaitOne(30000));
-                }
-                finally
-                {
-                    SynchronizationContext.SetSynchronizationContext(context);
-                    appHelper.TBEventService.emailBySMTPEventPublisher.emailBySMTPEvent -= onSent;
-                }
-                Assert.True(result.isSuccess);
 
+                Assert.True(SendAndWait(appHelper, Mail(port, invitationId)).isSuccess);
+
+                Assert.Equal(1, proxy.GetInvitationMailStatus(invitationId));
                 string[] messages = Directory.GetFiles(Path.Combine(mailbox, "new"));
                 Assert.Single(messages);
                 string message = File.ReadAllText(messages[0]);
@@ -197,6 +224,55 @@ namespace Tests
             {
                 server.Kill();
                 server.WaitForExit();
+            }
+        }
+
+        [Fact]
+        public void ARejectedMailIsNotReportedSent()
+        {
+            // A server that greets and then refuses every command.
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Thread refuser = new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        using (TcpClient client = listener.AcceptTcpClient())
+                        using (StreamReader reader = new StreamReader(client.GetStream()))
+                        using (StreamWriter writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\r\n" })
+                        {
+                            writer.WriteLine("220 test ready");
+                            string line;
+                            while ((line = reader.ReadLine()) != null && !line.StartsWith("QUIT"))
+                            {
+                                writer.WriteLine("554 5.7.1 refused");
+                            }
+                        }
+                    }
+                }
+                catch (Exception)
+                {
+                    // the listener was stopped
+                }
+            });
+            refuser.IsBackground = true;
+            refuser.Start();
+            try
+            {
+                TBBackendProxy proxy;
+                long invitationId = Invitation(out proxy);
+                AppHelper appHelper = new AppHelper();
+
+                EmailBySMTPEventArgs result = SendAndWait(appHelper, Mail(((IPEndPoint)listener.LocalEndpoint).Port, invitationId));
+
+                Assert.False(result.isSuccess);
+                Assert.NotEqual(1, proxy.GetInvitationMailStatus(invitationId));
+            }
+            finally
+            {
+                listener.Stop();
             }
         }
 
@@ -221,7 +297,7 @@ namespace Tests
         {
             Side("closed");
             AppHelper appHelper = new AppHelper();
-            TBMException e = Assert.Throws<TBMException>(() => new tcshext.Common.SendEmailSMTP(Mail(FreePort()), appHelper).SendEmail());
+            TBMException e = Assert.Throws<TBMException>(() => new tcshext.Common.SendEmailSMTP(Mail(FreePort(), 0), appHelper).SendEmail());
             Assert.Equal(TBMgrError.TBGUI_SMTP_TEST_EMAIL_FAILED, e.ErrorCode);
         }
     }

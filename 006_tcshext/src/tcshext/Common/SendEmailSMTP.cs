@@ -110,12 +110,12 @@ namespace tcshext.Common
                 {
                     foreach (long l in _invitationIds)
                     {
-                        _appHelper.TCProxy.ConfirmInvitationWasSent(l, true);
+                        _appHelper.TCProxy.ConfirmInvitationWasSent(l, data.isSuccess);
                     }
                 }
                 else
                 {
-                    _appHelper.TCProxy.ConfirmInvitationWasSent(InvitaionId, true);
+                    _appHelper.TCProxy.ConfirmInvitationWasSent(InvitaionId, data.isSuccess);
                 }
                 _appHelper.TBEventService.emailBySMTPEventPublisher.SendEvent(data);
             }            
