@@ -124,6 +124,41 @@ namespace Tests
             Assert.True(left == null || left.Length == 0);
         }
 
+        [Fact]
+        public void DecryptingFilesOfATBRestoresThem()
+        {
+            TBBackendProxy owner = Side("files");
+            string file = Path.Combine(_root, "report.txt");
+            File.WriteAllText(file, "the report");
+            dBTB tb = null;
+            Assert.True(owner.CreateTrustBoundary("Reports", "", ref tb) >= 0);
+            Assert.True(owner.SpotEncrypt(tb.tbId, new[] { file }) >= 0);
+            Assert.NotEqual("the report", File.ReadAllText(file));
+
+            // -spotdecfile{…} asks for the Windows password (a WPF window) before this call.
+            AppHelper appHelper = new AppHelper();
+            Assert.Equal(TBMgrError.TBGUI_SUCCESS, appHelper.TCProxy.DecryptTBFiles(new[] { file }));
+
+            Assert.Equal("the report", File.ReadAllText(file));
+        }
+
+        [Fact]
+        public void AttachtbQueuesTheRawCommandLineForTbmgrAsAnAddFolderItem()
+        {
+            TBBackendProxy proxy = Side("queue");
+            string commandLine = "-attachtb{EE0D6366-B7DC-41E5-8C36-C1F858FBF857}" + Path.Combine(_root, "new folder");
+            AppHelper appHelper = new AppHelper();
+
+            appHelper.CommandLineService.ExecuteCommand(commandLine);
+
+            dBWorkItem[] items = null;
+            Assert.True(proxy.ListWorkItems(0, ref items) >= 0);
+            dBWorkItem item = Assert.Single(items);
+            // tbmgr's NewTB page reads type 2 (TBCMDLINE_ADDFOLDER) and splits the content on the GUID.
+            Assert.Equal(2, (int)item.type);
+            Assert.Equal(commandLine, item.content);
+        }
+
         private static int FreePort()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
