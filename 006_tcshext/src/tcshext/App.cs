@@ -16,15 +16,15 @@ namespace tcshext
             App app = new App();
             // Message and password windows close during a command; only the code ends the helper.
             app.ShutdownMode = ShutdownMode.OnExplicitShutdown;
-            app.Startup += app.OnStartup;
             app.Run();
         }
 
         /// <summary>
         /// Runs inside the dispatcher, so an asynchronous mail completes on this thread.
         /// </summary>
-        private void OnStartup(object sender, StartupEventArgs e)
+        protected override void OnStartup(StartupEventArgs e)
         {
+            base.OnStartup(e);
             AppHelper appHelper = new AppHelper();
             // No mail is on its way yet; SendEmailSMTP clears the flag when it starts one.
             appHelper.mailSent = true;
@@ -44,7 +44,7 @@ namespace tcshext
         {
             string line = commandLine.TrimStart();
             int end = line.StartsWith("\"") ? line.IndexOf('"', 1) : line.IndexOf(' ');
-            return end < 0 ? "" : line.Substring(end + 1).TrimStart();
+            return end < 0 ? "" : line.Substring(end + 1).Trim();
         }
     }
 }
