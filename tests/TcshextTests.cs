@@ -11,7 +11,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using tbmgcpp;
-using TCDomain;
+using tcshext.Common;
 using tcshext;
 using tcshext.Exceptions;
 using tcshext.Service;

@@ -5,7 +5,6 @@ using System.Text;
 using System.Net.Mail;
 using tcshext.Exceptions;
 using tcshext.Service;
-using TCDomain;
 using System.ComponentModel;
 using System.Net.Sockets;
 

@@ -1,4 +1,4 @@
-namespace TCDomain
+namespace tcshext.Common
 {
     /// <summary>
     /// What one SMTP send needs: server, account, addresses, both bodies, the attachment and the

@@ -2,7 +2,6 @@ namespace tcshext.Service
 {
     using System;
     using tbmgcpp;
-    using TCDomain;
     using tcshext.Common;
     using tcshext.Exceptions;
 
