@@ -53,7 +53,7 @@ namespace LorneNoHostExample
             entry.InitializeDataBindings();
             entry.FinishInitialization();
             uiOutlookAccount[] accounts = null;
-            WaitUntil(() => alice.GetOutlookAccounts(ref accounts) >= 0 && accounts != null && accounts.Length > 0);
+            WaitUntil(() => alice.GetOutlookAccounts(ref accounts) >= 0 && accounts.Any(a => a.Email == "alice@example.com"));
             foreach (uiOutlookAccount a in accounts ?? new uiOutlookAccount[0])
             {
                 Console.WriteLine("  account published to the backend: " + a.Name + " <" + a.Email + ">" + (a.Default == 1 ? " (default)" : ""));
