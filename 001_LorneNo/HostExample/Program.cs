@@ -108,7 +108,27 @@ namespace LorneNoHostExample
             Console.WriteLine("  the add-in confirmed Bob automatically and queued the confirmation letter:");
             WaitForMail(sent.Length + 1);
             PrintMail(outlook, Directory.GetFiles(MailItem.OutboxFolder, "*.eml").OrderBy(f => f).Last());
+            PrintMembers(alice, alpha);
+
+            Console.WriteLine();
+            Console.WriteLine("== tbmgr moves Alpha's other members into \"Alpha 2\" without Dave");
+            dBTB alpha2 = null;
+            TBMLetter removal = null;
+            Console.WriteLine("  TBRemoveMember: " + alice.TBRemoveMember(alpha.tbId, "Alpha 2", ref alpha2, ref removal, dave));
+            if (removal != null)
+            {
+                SendQueued(alice, wakeUp, removal, 1, "Alpha");
+            }
             PrintTBs(alice);
+
+            Console.WriteLine();
+            Console.WriteLine("== Alice adds her work account; Outlook's auto-discovery completes");
+            outlook.Session.AddAccount("Alice at work", "alice@corp.example.com");
+            WaitUntil(() => alice.GetOutlookAccounts(ref accounts) >= 0 && accounts.Length == 2);
+            foreach (uiOutlookAccount a in accounts)
+            {
+                Console.WriteLine("  account published to the backend: " + a.Name + " <" + a.Email + ">" + (a.Default == 1 ? " (default)" : ""));
+            }
 
             Console.WriteLine();
             Console.WriteLine("== Outlook unloads the add-in");
@@ -116,13 +136,14 @@ namespace LorneNoHostExample
             Console.WriteLine("  shut down; the sending thread ends");
             foreach (System.Exception e in outlook.HandlerExceptions)
             {
-                Console.WriteLine("  an add-in event handler threw (Outlook goes on): " + e.GetType().Name + ": " + e.Message);
+                Console.WriteLine("  an add-in event handler threw, Outlook went on: " + e.GetType().Name + ": " + e.Message
+                    + (e is InvalidOperationException ? " (the add-in starts tbmgr when it is not running; tbmgr is not installed here)" : ""));
             }
             return 0;
         }
 
         /// <summary>Queues the letter as tbmgr does (TBProxy.AppendSendingWorkItem), wakes the add-in, waits for its mails.</summary>
-        private static string[] SendQueued(TBBackendProxy backend, EventWaitHandle wakeUp, TBMLetter letter, int mails)
+        private static string[] SendQueued(TBBackendProxy backend, EventWaitHandle wakeUp, TBMLetter letter, int mails, string oldTBName = "")
         {
             int before = Directory.GetFiles(MailItem.OutboxFolder, "*.eml").Length;
             string ids = "";
@@ -144,7 +165,7 @@ namespace LorneNoHostExample
                 to = owner.channels.Last().address;
             }
             string content = string.Format("{0}\n{1}\n{2}\n{3}\n{4}\n{5}\n{6}\n{7}\n{8}\n{9}",
-                (int)letter.type, ids, to, letter.sender, letter.to, letter.tbName, letter.recipients, "", VALIDATION_KEY, letter.attachment);
+                (int)letter.type, ids, to, letter.sender, letter.to, letter.tbName, letter.recipients, oldTBName, VALIDATION_KEY, letter.attachment);
             dBWorkItem item = null;
             Console.WriteLine("  queued work item type " + (int)enWorkItemType.TBCMDLINE_NAVTOTBLIST + ": " + backend.AppendWorkItem(enWorkItemType.TBCMDLINE_NAVTOTBLIST, content, ref item));
             wakeUp.Set();
@@ -245,6 +266,16 @@ namespace LorneNoHostExample
             foreach (uiTBRepository tb in tbs ?? new uiTBRepository[0])
             {
                 Console.WriteLine("  Alice's backend: TB \"" + tb.TBName + "\" of " + tb.ownerName + ", " + tb.memberStatus + (tb.isMine ? " (hers)" : ""));
+            }
+        }
+
+        private static void PrintMembers(TBBackendProxy backend, dBTB tb)
+        {
+            uiTBMemberRepository[] members = null;
+            backend.ListUITBRepositoryMembers(tb.tbId, ref members);
+            foreach (uiTBMemberRepository m in members ?? new uiTBMemberRepository[0])
+            {
+                Console.WriteLine("  Alice's backend: " + tb.name + " member " + m.UserName + ", " + m.memberStatus);
             }
         }
 
