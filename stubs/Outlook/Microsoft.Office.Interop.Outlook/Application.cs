@@ -217,10 +217,5 @@ namespace Microsoft.Office.Interop.Outlook
             object[] args = { PageName };
             _application.Raise(_pageChange, args);
         }
-
-        public void Close(OlInspectorClose SaveMode)
-        {
-            _application.Inspectors.Remove(this);
-        }
     }
 }

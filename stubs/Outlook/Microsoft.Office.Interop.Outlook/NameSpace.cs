@@ -31,11 +31,6 @@ namespace Microsoft.Office.Interop.Outlook
             _addressLists.Add(new AddressList("Contacts"));
         }
 
-        public Application Application
-        {
-            get { return _application; }
-        }
-
         public Accounts Accounts
         {
             get { return _accounts; }

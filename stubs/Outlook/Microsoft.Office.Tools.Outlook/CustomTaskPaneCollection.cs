@@ -22,11 +22,6 @@ namespace Microsoft.Office.Tools
             _owner = owner;
         }
 
-        public int Count
-        {
-            get { return _panes.Count; }
-        }
-
         public void BeginInit()
         {
             _initializing = true;
