@@ -114,7 +114,7 @@ namespace tbmgr.Common
             {
                 TcDebug.WriteLine("BgDoWork");
 
-                Message msg = new Message();
+                CDO.Message msg = new CDO.Message();
                 msg.Subject = _message.Subject;
                 // A non-empty display name gives "Name<address>"; otherwise only the address is
                 // used.

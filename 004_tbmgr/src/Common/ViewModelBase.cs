@@ -2210,7 +2210,7 @@ namespace tbmgr.Common
             {
                 // A null argument skips the status update but still tears down the subscription.
                 // On success the pending work item, if there is one, is removed.
-                this.ProcessStatus = e.isSuccess ? ProcessStatusEnum.Success : ProcessStatusEnum.Failure;
+                this.ProcessStatus = e.isSuccess ? ProcessStatusEnum.Success : ProcessStatusEnum.Fail;
 
                 if (ProcessStatus == ProcessStatusEnum.Success && CureentWorkitemID > 0)
                 {
@@ -2238,7 +2238,7 @@ namespace tbmgr.Common
         {
             if (e != null)
             {
-                this.ProcessStatus = e.isSuccess ? ProcessStatusEnum.Success : ProcessStatusEnum.Failure;
+                this.ProcessStatus = e.isSuccess ? ProcessStatusEnum.Success : ProcessStatusEnum.Fail;
 
                 if (ProcessStatus == ProcessStatusEnum.Success && CureentWorkitemID > 0)
                 {

@@ -24,7 +24,7 @@ namespace tbmgr.Model
             _memberId = folder.memberId;
             _fullPath = folder.fullPath;
             _directoryName = folder.directoryName;
-            _conversionStatus = folder.convStatus;
+            _conversionStatus = (FolderConversionStatus)folder.convStatus;
             // Native times are seconds since 1970-01-01, so 86400 becomes 1970-01-02 00:00. The
             // DateTime Kind is Unspecified, and a value of 0 gives the epoch itself rather than an
             // empty date.

@@ -47,9 +47,9 @@ namespace tbmgr.Model
             if (member != null)
             {
                 this._tbId = member.tbId;
-                this._ownership = member.ownership;
+                this._ownership = (TBOwnership)member.ownership;
                 this._name = member.name;
-                this._status = member.status;
+                this._status = (MemberStatus)member.status;
 
                 // A non-blank alias wins over the backend name; an alias of only spaces is ignored
                 // and the name stays.

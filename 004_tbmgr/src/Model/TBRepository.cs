@@ -48,7 +48,7 @@ namespace tbmgr.Model
             this._description = tbRepo.dbTb.desc;
             // Ownership depends only on isMine. The dBTB constructors leave it at the enum
             // default.
-            this._ownership = tbRepo.isMine ? TBOwnership.Mine : TBOwnership.NotMine;
+            this._ownership = tbRepo.isMine ? TBOwnership.TBOWNER_ME : TBOwnership.TBOWNER_OTHERS;
             this._ownerName = tbRepo.ownerName;
             this._severity = NotificationRepository.SecurityLevel.None;
             this._numberOfNotifications = 0;

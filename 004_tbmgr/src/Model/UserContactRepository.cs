@@ -40,7 +40,7 @@ namespace tbmgr.Model
                 this._name = contact.alias;
             }
             this._invitation_date = contact.invitation_date;
-            this._status = contact.status;
+            this._status = (MemberStatus)contact.status;
             this._id = contact.userContactId;
             this._userId = contact.userId;
             // A null channels array throws here, and so does a null contact.

@@ -249,7 +249,7 @@ namespace tbmgr.Service
         /// </summary>
         /// <param name="arg"></param>
         /// <returns>fire instruction success or not</returns>
-        private int Parse(string arg)
+        public int Parse(string arg)
         {
             // Always returns 0, so callers cannot tell recognised options from unknown ones.
             int result = 0;
@@ -351,9 +351,9 @@ namespace tbmgr.Service
                         // Minimized windows are restored and maximized ones stay maximized.
                         // ShowWindowAsync only posts the request, so a hung target cannot block
                         // this call.
-                        case Placement.Normal: ShowWindowAsync(wHnd, SW_SHOWNORMAL); break;
-                        case Placement.Minimized: ShowWindowAsync(wHnd, SW_RESTORE); break;
-                        case Placement.Maximized: ShowWindowAsync(wHnd, SW_SHOWMAXIMIZED); break;
+                        case Placement.WIN_NORMAL: ShowWindowAsync(wHnd, SW_SHOWNORMAL); break;
+                        case Placement.WIN_MINIMIZED: ShowWindowAsync(wHnd, SW_RESTORE); break;
+                        case Placement.WIN_MAXIMIZED: ShowWindowAsync(wHnd, SW_SHOWMAXIMIZED); break;
                         default: ShowWindowAsync(wHnd, SW_RESTORE); break;
                     }
 
@@ -422,9 +422,9 @@ namespace tbmgr.Service
 
                     switch (wp)
                     {
-                        case Placement.Normal: ShowWindowAsync(wHnd, SW_SHOWNORMAL); break;
-                        case Placement.Minimized: ShowWindowAsync(wHnd, SW_RESTORE); break;
-                        case Placement.Maximized: ShowWindowAsync(wHnd, SW_SHOWMAXIMIZED); break;
+                        case Placement.WIN_NORMAL: ShowWindowAsync(wHnd, SW_SHOWNORMAL); break;
+                        case Placement.WIN_MINIMIZED: ShowWindowAsync(wHnd, SW_RESTORE); break;
+                        case Placement.WIN_MAXIMIZED: ShowWindowAsync(wHnd, SW_SHOWMAXIMIZED); break;
                         default: ShowWindowAsync(wHnd, SW_RESTORE); break;
                     }
                 }
@@ -508,9 +508,9 @@ namespace tbmgr.Service
 
                     switch (wp)
                     {
-                        case Placement.Normal: ShowWindowAsync(wHnd, SW_SHOWNORMAL); break;
-                        case Placement.Minimized: ShowWindowAsync(wHnd, SW_RESTORE); break;
-                        case Placement.Maximized: ShowWindowAsync(wHnd, SW_SHOWMAXIMIZED); break;
+                        case Placement.WIN_NORMAL: ShowWindowAsync(wHnd, SW_SHOWNORMAL); break;
+                        case Placement.WIN_MINIMIZED: ShowWindowAsync(wHnd, SW_RESTORE); break;
+                        case Placement.WIN_MAXIMIZED: ShowWindowAsync(wHnd, SW_SHOWMAXIMIZED); break;
                         default: ShowWindowAsync(wHnd, SW_RESTORE); break;
                     }
 
@@ -563,9 +563,9 @@ namespace tbmgr.Service
 
                         switch (wp)
                         {
-                            case Placement.Normal: ShowWindowAsync(wHnd, SW_SHOWNORMAL); break;
-                            case Placement.Minimized: ShowWindowAsync(wHnd, SW_RESTORE); break;
-                            case Placement.Maximized: ShowWindowAsync(wHnd, SW_SHOWMAXIMIZED); break;
+                            case Placement.WIN_NORMAL: ShowWindowAsync(wHnd, SW_SHOWNORMAL); break;
+                            case Placement.WIN_MINIMIZED: ShowWindowAsync(wHnd, SW_RESTORE); break;
+                            case Placement.WIN_MAXIMIZED: ShowWindowAsync(wHnd, SW_SHOWMAXIMIZED); break;
                             default: ShowWindowAsync(wHnd, SW_RESTORE); break;
                         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.IO;
 using System.Windows.Input;
-using tbmgr.Util;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Media;

@@ -2302,7 +2302,7 @@ namespace tbmgr.Service
                 // TBGUI_INVITE_ALREADY_MEMBER passes through unchanged, so callers can tell an
                 // existing member from other failures. Every other negative code becomes
                 // TBGUI_CONFIRM_FAILED.
-                throw new TBMException(error == TBMgrError.TBGUI_INVITE_ALREADY_MEMBER ? error : TBMgrError.TBGUI_CONFIRM_FAILED, _appHelper.ProductName);
+                throw new TBMException(error == TBMgrError.TBGUI_INVITE_ALREADY_MEMBER ? error : TBMgrError.TBGUI_CONFIRM_NEWMEMBER_FAILED, _appHelper.ProductName);
             }
             // A successful confirm must yield a letter; a null letter is reported as an internal
             // error.
@@ -3241,6 +3241,14 @@ namespace tbmgr.Service
             braw = OutlookHasDefaultAccountSetup;
 
             return error;
+        }
+
+        /// <summary>
+        /// Creates (or opens) the backend's named event of that number, for a waiter in tbmgr.
+        /// </summary>
+        public int CreateNamedEventHandler(ref EventWaitHandle evt, uint index)
+        {
+            return _proxy.CreateNamedEventHandler(ref evt, index);
         }
 
         public TBMgrError EnableOutlookAddin()

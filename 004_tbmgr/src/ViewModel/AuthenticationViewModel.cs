@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using tbmgr.Common;
-using tbmgr.Properties;
 using tbmgr.Service;
 
 namespace tbmgr.ViewModel

@@ -1,5 +1,4 @@
 using tbmgr.Common;
-using tbmgr.Properties;
 using tbmgr.Service;
 using tbmgr.Exceptions;
 using System;

@@ -156,7 +156,7 @@ namespace tbmgr.ViewModel
                     // The test message goes from the user's own address to itself. A non-NOERROR
                     // result here means sending could not start at all.
                     TBMgrError error = _appHelper.TBProxy.SendTestSMTPEmail(_emailAddress, _emailAddress, _password, _serverName, _useSSL, _port);
-                    if (error != TBMgrError.NOERROR)
+                    if (error != TBMgrError.TBGUI_SUCCESS)
                     {
                         // Close the prepared window before throwing; the catch below then shows
                         // the error text.
@@ -252,11 +252,11 @@ namespace tbmgr.ViewModel
         {
             get
             {
-                if (this.ClosePMWinCommand == null)
+                if (this._ClosePMWindowCommand == null)
                 {
-                    this.ClosePMWinCommand = new CommandBase((o) => this.closePMWinCommand());
+                    this._ClosePMWindowCommand = new CommandBase((o) => this.closePMWinCommand());
                 }
-                return this.ClosePMWinCommand;
+                return this._ClosePMWindowCommand;
             }
         }
 

@@ -11,14 +11,6 @@ using System.Diagnostics;
 
 namespace tbmgr.ViewModel
 {
-    enum LicenseViewReason
-    {
-        UserClickedUpgrade,
-        AddTB,
-        AddTBMember,    
-        AcceptInvitation
-    }
-
     internal class LicenseViewModel : ViewModelBase
     {
         #region Private Data

@@ -259,7 +259,7 @@ namespace tbmgr.ViewModel
         }
 
        /// <summary>
-       /// Picks the action for one group row from its status and ownership. Invited or Notified:
+       /// Picks the action for one group row from its status and ownership. Invited:
        /// reinvite if we own the group, otherwise accept. Accepted: verify as the invitee on
        /// someone else's group, otherwise confirm according to SelectedConfirmation.
        /// </summary>
@@ -270,7 +270,7 @@ namespace tbmgr.ViewModel
                 TBRepository tb = o as TBRepository;
                 if (tb != null)
                 {
-                    if (tb.InvitationStatus == MemberStatus.Invited || tb.InvitationStatus == MemberStatus.Notified)
+                    if (tb.InvitationStatus == MemberStatus.Invited)
                     {
                         // This must run before the proxy call, because it decides whether a status
                         // window follows and sets up the email event listeners.
@@ -351,7 +351,7 @@ namespace tbmgr.ViewModel
                                     _crtSelectTB = tb.BackendTBRepositoryObj;
                                     ShowVerifyCodeWindow();
                                 }
-                                else if (SelectedConfirmation == ConfirmationEnum.Automatic)
+                                else if (SelectedConfirmation == ConfirmationEnum.ConfirmAutomatically)
                                 {
                                     if (tb.BackendTBRepositoryObj == null || tb.BackendTBRepositoryObj.workItem == null)
                                     {
@@ -431,7 +431,7 @@ namespace tbmgr.ViewModel
         {
             // Sending is cancelled only while the window still shows the processing state and no
             // mail has gone out. A message that was already sent is not recalled.
-            if ((ProcessStatus == tbmgr.Service.TBProxy.ProcessMessageStatus.ProcessingMsg) && (!_appHelper.mailSent))
+            if ((ProcessStatus == ProcessStatusEnum.Pending) && (!_appHelper.mailSent))
             {
                 _appHelper.TBProxy.CancelSendEmail();
             }

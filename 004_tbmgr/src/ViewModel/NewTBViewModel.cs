@@ -476,7 +476,7 @@ namespace tbmgr.ViewModel
         {
             if (e != null)
             {
-                ProcessStatus = (e.isSuccess) ? ProcessStatusEnum.success : ProcessStatusEnum.fail;
+                ProcessStatus = (e.isSuccess) ? ProcessStatusEnum.Success : ProcessStatusEnum.Fail;
 
             }
 
@@ -497,7 +497,7 @@ namespace tbmgr.ViewModel
         {
             if (e != null)
             {
-                ProcessStatus = (e.isSuccess) ? ProcessStatusEnum.success : ProcessStatusEnum.fail;
+                ProcessStatus = (e.isSuccess) ? ProcessStatusEnum.Success : ProcessStatusEnum.Fail;
 
             }
 
@@ -1567,12 +1567,12 @@ namespace tbmgr.ViewModel
         {
             get
             {
-                if (_closePMWindowCommand == null)
+                if (_ClosePMWindowCommand == null)
                 {
-                    _closePMWindowCommand = new CommandBase(o => { closePMWinCommand(); });
+                    _ClosePMWindowCommand = new CommandBase(o => { closePMWinCommand(); });
                 }
 
-                return _closePMWindowCommand;
+                return _ClosePMWindowCommand;
             }
         }
 
@@ -1597,11 +1597,11 @@ namespace tbmgr.ViewModel
                             }
                             break;
                         }
-                    case ProcessStatusEnum.success:
+                    case ProcessStatusEnum.Success:
                         {
                             break;
                         }
-                    case ProcessStatusEnum.fail:
+                    case ProcessStatusEnum.Fail:
                         {
                             break;
                         }

@@ -282,7 +282,7 @@ namespace tbmgr.ViewModel
                             // return means the send did not start; the actual outcome arrives
                             // later through CloseOtherSMTPWindow.
                             status = _appHelper.TBProxy.SendTestSMTPEmail(_emailAddress, _emailAddress,_password, _mailServer, _useSSL, _port);
-                            if (status != TBMgrError.TBM_SUCCESS)
+                            if (status != TBMgrError.TBGUI_SUCCESS)
                             {
                                 // The status window is closed before throwing, so the error
                                 // message box is not shown behind it.
@@ -416,11 +416,11 @@ namespace tbmgr.ViewModel
         {
             get
             {
-                if(_closePMWindowCommand == null)
+                if(_ClosePMWindowCommand == null)
                 {
-                    this._closePMWindowCommand = new CommandBase((o) => closePMWinCommand(), null);
+                    this._ClosePMWindowCommand = new CommandBase((o) => closePMWinCommand(), null);
                 }
-                return _closePMWindowCommand;
+                return _ClosePMWindowCommand;
             }
         }
         /// <summary>

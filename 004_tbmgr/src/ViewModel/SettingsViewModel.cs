@@ -714,7 +714,7 @@ namespace tbmgr.ViewModel
 						// and the e-mail with a carriage return.
 						TBMgrError error = _appHelper.TBProxy.SaveUserProfileSettings(newName, null);
 						CurrentUserFullNameEmail = newName + "\r" + this.EmailAddress;
-						if (error == TBMgrError.OK)
+						if (error == TBMgrError.TBGUI_SUCCESS)
 						{
 							_appHelper.UserFullNameEmail = newName + "\r" + this.EmailAddress;
 						}
@@ -853,7 +853,7 @@ namespace tbmgr.ViewModel
 			DisposeProcessWindow();
 			if (e != null)
 			{
-				this.ProcessStatus = e.isSuccess ? ProcessStatusEnum.Success : ProcessStatusEnum.Failure;
+				this.ProcessStatus = e.isSuccess ? ProcessStatusEnum.Success : ProcessStatusEnum.Fail;
 			}
 		}
 		private void ChangeEmail()

@@ -892,7 +892,7 @@ namespace tbmgr.ViewModel
                                 _crtSelectedMember = memberrepository.UITbMember;
                                 ShowVerifyCodeWindow();
                             }
-                            else if(SelectedConfirmation == ConfirmationEnum.ConfirmAll)
+                            else if(SelectedConfirmation == ConfirmationEnum.ConfirmAutomatically)
                             { 
                                 if (memberrepository.UITbMember == null
                                 || memberrepository.UITbMember.workItem == null
@@ -1687,7 +1687,7 @@ namespace tbmgr.ViewModel
             // While sending is in progress, the send is cancelled only if the mail has not gone
             // out yet. After success, DeleteMemberCancel runs. The window is disposed in every
             // state.
-            if (ProcessStatus == ProcessStatusEnum.Waiting)
+            if (ProcessStatus == ProcessStatusEnum.Pending)
             {
                 //cancel TBMgr smtp/mapi call back 
                 //if the mail is sent ,then cancel will not be send

@@ -5,7 +5,6 @@ using tbmgr.Model;
 using tbmgr.Service;
 using tbmgr.Exceptions;
 
-using tbmgr.Control;
 using hpUIFramework.Common;
 
 namespace tbmgr.ViewModel {

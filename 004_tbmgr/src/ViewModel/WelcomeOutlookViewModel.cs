@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Windows.Input;
 using hpUIFramework;
 using tbmgr.Common;
-using tbmgr.Control;
 using tbmgr.Exceptions;
 using tbmgr.Model;
 using tbmgr.Service;

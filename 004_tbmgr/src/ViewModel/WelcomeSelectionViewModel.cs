@@ -4,7 +4,6 @@ using tbmgr.Common;
 using tbmgr.Service;
 using tbmgcpp;
 using tbmgr.Exceptions;
-using tbmgr.Control;
 using tbmgr.Model;
 
 

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Input;
 using hpUIFramework;
 using tbmgr.Common;
-using tbmgr.Control;
 using tbmgr.Exceptions;
 using tbmgr.Model;
 using System.Text.RegularExpressions;

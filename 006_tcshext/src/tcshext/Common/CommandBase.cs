@@ -1,7 +1,11 @@
 using System;
 using System.Windows.Input;
 
+#if TBMGR
+namespace tbmgr.Common
+#else
 namespace tcshext.Common
+#endif
 {
     /// <summary>
     /// Provides a command object which can be bound in XAML to event source.
@@ -27,7 +31,7 @@ namespace tcshext.Common
         /// <param name="executeDelegate">A reference to the method to execute.</param>
         /// <param name="canExecuteDelegate">A reference to the method indicating if a command 
         /// can be executed.</param>
-        public CommandBase(Action<object> executeDelegate, Predicate<object> canExecuteDelegate)
+        public CommandBase(Action<object> executeDelegate, Predicate<object> canExecuteDelegate = null)
         {
             // execute is not null-checked here; a null delegate fails only when the command is
             // executed.

@@ -3,12 +3,21 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Net.Mail;
+#if TBMGR
+using tbmgr.Exceptions;
+using tbmgr.Service;
+#else
 using tcshext.Exceptions;
 using tcshext.Service;
+#endif
 using System.ComponentModel;
 using System.Net.Sockets;
 
+#if TBMGR
+namespace tbmgr.Common
+#else
 namespace tcshext.Common
+#endif
 {
     /// <summary>
     /// Sends one invitation or test e-mail per SendEmail call. Completion callbacks are static and
@@ -55,7 +64,7 @@ namespace tcshext.Common
             // Only "SMTP_EMAIL" is passed as the user state, so the token here is always that
             // value.
             string token = (string)e.UserState;
-            tcshext.Service.TestSMTPEventArgs data = new TestSMTPEventArgs();
+            TestSMTPEventArgs data = new TestSMTPEventArgs();
             data.Error = null;
             // On cancellation no result is filled in: isSuccess keeps its default and Error stays
             // null, yet the event is still published.
@@ -85,7 +94,7 @@ namespace tcshext.Common
         {
             TcDebug.Start();
             string token = (string)e.UserState;
-            tcshext.Service.EmailBySMTPEventArgs data = new EmailBySMTPEventArgs();
+            EmailBySMTPEventArgs data = new EmailBySMTPEventArgs();
             if (!e.Cancelled)
             {
                 if (e.Error != null)
@@ -109,12 +118,20 @@ namespace tcshext.Common
                 {
                     foreach (long l in _invitationIds)
                     {
+#if TBMGR
+                        _appHelper.TBProxy.ConfirmInvitationWasSent(l, data.isSuccess);
+#else
                         _appHelper.TCProxy.ConfirmInvitationWasSent(l, data.isSuccess);
+#endif
                     }
                 }
                 else
                 {
+#if TBMGR
+                    _appHelper.TBProxy.ConfirmInvitationWasSent(InvitaionId, data.isSuccess);
+#else
                     _appHelper.TCProxy.ConfirmInvitationWasSent(InvitaionId, data.isSuccess);
+#endif
                 }
                 _appHelper.TBEventService.emailBySMTPEventPublisher.SendEvent(data);
             }            
@@ -122,7 +139,7 @@ namespace tcshext.Common
 
         }
 
-        private void CancelSendEmail(object sender, tcshext.Service.SMTPCancelEventArgs e)
+        private void CancelSendEmail(object sender, SMTPCancelEventArgs e)
         {       
             // Cancelling does nothing once mailSent is set, because a completed send cannot be
             // cancelled. The type test selects which client's SendAsyncCancel to call.
@@ -355,7 +372,7 @@ namespace tcshext.Common
                     // Earlier handlers are cleared first so that a cancel request reaches only the
                     // client of this send.
                     _appHelper.TBEventService.smtpCancelEmailPublisher.RemoveAllEvents();
-                    _appHelper.TBEventService.smtpCancelEmailPublisher.cancelSMTPEmailEvent += new tcshext.Service.SMTPCancelEventPublisher.CancelSMTPEmailEventDelegate(CancelSendEmail);
+                    _appHelper.TBEventService.smtpCancelEmailPublisher.cancelSMTPEmailEvent += new SMTPCancelEventPublisher.CancelSMTPEmailEventDelegate(CancelSendEmail);
                 }
                 // This is reset just before sending, because the completion callback sets it to
                 // true.

@@ -1,7 +1,11 @@
 using System;
 using System.Linq;
 
+#if TBMGR
+namespace tbmgr.Service
+#else
 namespace tcshext.Service
+#endif
 {
     /// <summary>
     /// One shared channel for mail sent through the outgoing server.

@@ -1,7 +1,11 @@
 using System;
 using System.Linq;
 
+#if TBMGR
+namespace tbmgr.Service
+#else
 namespace tcshext.Service
+#endif
 {
     public class SentEmailEventPublisher
     {
