@@ -108,7 +108,7 @@ namespace tbmgrplugin {
             set { this._notifications = value; }
         }
 
-        public ICommand ShowHelp {
+        public virtual ICommand ShowHelp {
             get { return null; }
         }
         #endregion

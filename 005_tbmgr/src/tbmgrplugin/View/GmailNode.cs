@@ -45,7 +45,7 @@ namespace tbmgrplugin.View
         {
             return new GmailPage(_plugin, _appHelper, _obj);
         }
-        public ICommand ShowHelp
+        public override ICommand ShowHelp
         {
             get
             {
