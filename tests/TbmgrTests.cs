@@ -1,0 +1,53 @@
+// Tests of tbmgr, the main program, for the classes that load without WPF: the shell verb's path
+// lists and the error messages. AppHelper holds WPF-typed fields and App is a WPF Application, so
+// neither loads under Mono; SendEmailSMTP and the start's command-line hand-over need them and are
+// followed through the code instead.
+using System.Globalization;
+using System.Threading;
+using tbmgr.Exceptions;
+using tbmgr.Service;
+using Xunit;
+
+namespace Tests
+{
+    public class TbmgrTests
+    {
+        private const string AddFolderVerb = "{EE0D6366-B7DC-41E5-8C36-C1F858FBF857}";
+
+        public TbmgrTests()
+        {
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
+        }
+
+        [Fact]
+        public void FileFolderCmdParamSortsTheTwoFoldersOfAnAddFolderVerb()
+        {
+            FileFolderCmdParam param = new FileFolderCmdParam();
+            param.CommandLine = "-attachtb" + AddFolderVerb + "\"" + AddFolderVerb + "\"C:\\My Documents\\Plans\""
+                              + AddFolderVerb + "\"D:\\Shared\"";
+
+            param.ParsePathsToLists();
+
+            Assert.Equal(new[] { @"C:\My Documents\Plans", @"D:\Shared" }, param.NonEncryptedFolders);
+            Assert.Empty(param.NonEncryptedFiles);
+            Assert.Empty(param.UnknownFiles);
+        }
+
+        [Fact]
+        public void TBMExceptionPutsTheProductNameBeforeTheSendFailureMessage()
+        {
+            TBMException e = new TBMException(TBMgrError.TBGUI_SMTP_SEND_EMAIL_FAILED, "Trust Boundary Manager");
+
+            Assert.Equal("Trust Boundary Manager could not send the e-mail. Check the mail settings.", e.ErrorMesg);
+            Assert.Equal(TBMgrError.TBGUI_SMTP_SEND_EMAIL_FAILED, e.ErrorCode);
+        }
+
+        [Fact]
+        public void TBMExceptionShowsAnInvalidAddressWithoutTheProductName()
+        {
+            TBMException e = new TBMException(TBMgrError.TBGUI_SMTP_INVALID_EMAIL_ADDRESS, "Trust Boundary Manager");
+
+            Assert.Equal("The e-mail address is not valid.", e.ErrorMesg);
+        }
+    }
+}
