@@ -310,9 +310,9 @@ namespace tcshext.Service
         {
             string appName = "";
             if(_appHelper.TBProductType == AppHelper.ProductType.I_AM_HP_PLUGIN_HELPER)
-                appName = "Example Client Security";
+                appName = "Northwind Client Security";
             else
-                appName = "Example Trust Circles";
+                appName = "Northwind Trust Circles";
 
             IntPtr hWnd = WinIdle.FindWindow( null, appName );
 
