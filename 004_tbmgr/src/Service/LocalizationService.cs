@@ -221,9 +221,8 @@ namespace tbmgr.Service
             { culture = "sr"; }
             else if (culture != "pt-pt" && culture != "pt-br")
             {
-                // Keeps the two-letter language part. A culture name shorter than two characters,
-                // such as the invariant culture's, makes Substring throw.
-                culture = culture.Substring(0, 2);
+                // Keeps the two-letter language part; the invariant culture's empty name stays empty.
+                culture = culture.Length < 2 ? culture : culture.Substring(0, 2);
                 if (culture == "zh")
                 {
                     culture = "zh-cn";
