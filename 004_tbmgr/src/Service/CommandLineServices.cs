@@ -413,7 +413,7 @@ namespace tbmgr.Service
             {
                 // bring the windows up
 
-                string className = "IXVEVO Trust Circles";
+                string className = "Northwind Trust Circles";
                 IntPtr wHnd = WinIdle.FindWindow(null, className);
 
                 if (wHnd != IntPtr.Zero)
@@ -499,7 +499,7 @@ namespace tbmgr.Service
             if (_appHelper.TBProductType == AppHelper.ProductType.I_AM_STAND_ALONE)
             {
                 // bring the windows up
-                string className = "IXVEVO Trust Circles";
+                string className = "Northwind Trust Circles";
                 IntPtr wHnd = WinIdle.FindWindow(null, className);
 
                 if (wHnd != IntPtr.Zero)
