@@ -3,7 +3,6 @@
 // classes. Its windows, view models and App need WPF and are not loaded here.
 using System;
 using System.Diagnostics;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -26,9 +25,6 @@ namespace Tests
 
         public TcshextTests()
         {
-            // The helper's localization needs a named culture (the invariant one has no language).
-            CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-US");
-            Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
             _root = Path.Combine(Path.GetTempPath(), "tcshext-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(_root);
         }

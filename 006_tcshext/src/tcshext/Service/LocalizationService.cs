@@ -248,7 +248,7 @@ namespace tcshext.Service
             else
             {
                 // Keeps only the language part, so regional variants share one resource set.
-                c = c.Substring( 0, 2 ); // otherwise, Take the first two characters 
+                c = c.Length < 2 ? c : c.Substring( 0, 2 ); // otherwise, Take the first two characters; the invariant culture's empty name stays empty
                 if(c == "zh")
                 {
                     c = "zh-cn";
