@@ -174,8 +174,10 @@ namespace tbmgr.Service
                 {
                     _sentMailWaitHandle.WaitOne();
 
+                    // A mail that carries no invitation (a deletion) has no sent state to read;
+                    // the signal itself reports it sent.
                     SentEmailEventArgs args = new SentEmailEventArgs();
-                    args.isSuccess = TBProxy.Instance.HasEmailBeenSent(invitationId);
+                    args.isSuccess = invitationId <= 0 || TBProxy.Instance.HasEmailBeenSent(invitationId);
                     RaiseOnUIThread(() => TBEventService.Instance.sentEmailEventPublisher.SendEvent(args));
                 }
             });
