@@ -54,18 +54,6 @@ namespace tcshext.Service
             TBCMDLINE_JUSTLAUNCH,       //  Only start the main application
         }
 
-        /// <summary>
-        /// Cast from TBMLetter.type; values stay aligned with the backend letter types.
-        /// </summary>
-        public enum emailType
-        {
-            TB_EMAIL_INVITATION = 0,
-            TB_EMAIL_ACCEPTANCE,
-            TB_EMAIL_CONFIRMATION,
-            TB_EMAIL_TBDELETION,
-            TB_EMAIL_REMOVE_MEMBER
-        }
-
         private TCShellProxy()
         {
             _proxy = new TBBackendProxy();
@@ -416,7 +404,7 @@ namespace tcshext.Service
             TBMgrError error = TBMgrError.TBGUI_SUCCESS;
 
             // There couldn't be a valid attachment with content length less than 4
-            if (letter.attachment is null || letter.attachment.Length < 4 || (emailType)letter.type != emailType.TB_EMAIL_CONFIRMATION)
+            if (letter.attachment is null || letter.attachment.Length < 4)
             {
                 throw new TBMException(TBMgrError.TBGUI_INVALID_ATTACHMENT, _appHelper.ProductName);
             }
