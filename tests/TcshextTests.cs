@@ -223,20 +223,111 @@ namespace Tests
             return result;
         }
 
+        /// <summary>
+        /// A local SMTP server that keeps each message as a file under mailbox/new.
+        /// </summary>
+        private static Process StartMailServer(int port, string mailbox)
+        {
+            Process server = Process.Start(new ProcessStartInfo("/usr/bin/python3",
+                "-m aiosmtpd -n -l 127.0.0.1:" + port + " -c aiosmtpd.handlers.Mailbox " + mailbox)
+            { UseShellExecute = false });
+            for (int i = 0; i < 100 && !Listening(port); i++)
+            {
+                Thread.Sleep(100);
+            }
+            return server;
+        }
+
+        /// <summary>
+        /// Keeps what is posted to it until the test runs it, as the helper's dispatcher would.
+        /// </summary>
+        private class QueueContext : SynchronizationContext
+        {
+            public readonly System.Collections.Concurrent.BlockingCollection<Action> Posted = new System.Collections.Concurrent.BlockingCollection<Action>();
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                Posted.Add(() => d(state));
+            }
+        }
+
+        [Fact]
+        public void AnAcceptanceUnderSMTPAndAutomaticConfirmationIsConfirmedAndMailed()
+        {
+            int port = FreePort();
+            string mailbox = Path.Combine(_root, "mailbox");
+            Process server = StartMailServer(port, mailbox);
+            SynchronizationContext context = SynchronizationContext.Current;
+            try
+            {
+                TBBackendProxy owner = Side("owner");
+                uiDistroSettings distribution = new uiDistroSettings();
+                distribution.method = enTBDistroMethod.TBDIST_SMTP;
+                distribution.smtp = new uiSmtp();
+                distribution.smtp.servername = "127.0.0.1";
+                distribution.smtp.port = port;
+                distribution.smtp.email = "owner@example.test";
+                distribution.smtp.password = "";
+                Assert.True(owner.SetTbDistributionMethod(distribution) >= 0);
+                Assert.True(owner.SetIntSettings(enTBIntSetting.SETTINGS_TBMGR_CONFIRMATION, 0) >= 0);
+                dBTB tb = null;
+                Assert.True(owner.CreateTrustBoundary("Projects", "", ref tb) >= 0);
+                uiUserContact invitee = null;
+                Assert.True(owner.CreateContact("invitee", "invitee@example.test", enContactChannelType.ECCH_EMAIL, ref invitee) >= 0);
+                TBMLetter invitation = null;
+                Assert.True(owner.TBInvite(tb, ref invitation, invitee) >= 0);
+                TBBackendProxy inviteeSide = Side("invitee");
+                dBWorkItem workItem = null;
+                uiTBExchangeInfo exchangeInfo = null;
+                Assert.True(inviteeSide.TBSetupFromFile(WriteFile("Projects.tmi", invitation.attachment), ref workItem, ref exchangeInfo) >= 0);
+                TBMLetter acceptance = null;
+                Assert.True(inviteeSide.TBAccept(exchangeInfo, workItem.content, ref acceptance) >= 0);
+
+                Side("owner");
+                string tma = WriteFile("Projects.tma", acceptance.attachment);
+                QueueContext dispatcher = new QueueContext();
+                SynchronizationContext.SetSynchronizationContext(dispatcher);
+                AppHelper appHelper = new AppHelper();
+                appHelper.mailSent = true;
+                appHelper.CommandLineService.ExecuteCommand("-tma\"" + tma + "\"");
+
+                // As tcshext.App: the helper stays up until the mail's completion event.
+                Assert.True(appHelper.IsAutoConfirming && !appHelper.mailSent);
+                // Its own handler of that event shuts the WPF application down; it is taken off here.
+                appHelper.TBEventService.emailBySMTPEventPublisher.RemoveAllEvents();
+                EmailBySMTPEventArgs result = null;
+                appHelper.TBEventService.emailBySMTPEventPublisher.emailBySMTPEvent += (from, args) => result = args;
+                Action posted;
+                while (result == null && dispatcher.Posted.TryTake(out posted, 30000))
+                {
+                    posted();
+                }
+
+                Assert.True(result.isSuccess);
+                Assert.False(File.Exists(tma));
+                uiTBMember[] members = null;
+                Assert.True(owner.ListMembers(tb.tbId, ref members) >= 0);
+                Assert.Equal("invitee@example.test", Assert.Single(members).channels.Last().address);
+                string message = File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(mailbox, "new"))));
+                Assert.Contains("filename=Projects.tmc", message);
+                Assert.Contains("To: invitee@example.test", message);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+                server.Kill();
+                server.WaitForExit();
+            }
+        }
+
         [Fact]
         public void SendEmailSMTPDeliversTheMailWithItsAttachment()
         {
             int port = FreePort();
             string mailbox = Path.Combine(_root, "mailbox");
-            Process server = Process.Start(new ProcessStartInfo("/usr/bin/python3",
-                "-m aiosmtpd -n -l 127.0.0.1:" + port + " -c aiosmtpd.handlers.Mailbox " + mailbox)
-            { UseShellExecute = false });
+            Process server = StartMailServer(port, mailbox);
             try
             {
-                for (int i = 0; i < 100 && !Listening(port); i++)
-                {
-                    Thread.Sleep(100);
-                }
                 TBBackendProxy proxy;
                 long invitationId = Invitation(out proxy);
                 AppHelper appHelper = new AppHelper();
