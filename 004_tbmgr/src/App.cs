@@ -46,8 +46,8 @@ namespace tbmgr
             if (_appHelper.IsTbMgrSecondInstance())
             {
                 // The running copy re-reads the work-item queue (where tcshext put the shell item
-                // before "-sh") on the CommandLine event, opens the TB list on the Handshake event,
-                // and brings its window up on either.
+                // before "-sh") on the CommandLine event and opens the TB list on the Handshake
+                // event.
                 string eventName = (option == "-ex" || option.StartsWith("-tm"))
                     ? HandshakeEventListener.TBMgrHandshakeAutoResetNamedEvent
                     : CommandLineEventListener.TBMgrCommandLineAutoResetNamedEvent;
@@ -57,6 +57,8 @@ namespace tbmgr
                     handle.Set();
                     handle.Close();
                 }
+                // The copy the user just started may take the foreground; the running one may not.
+                WinIdle.SetRestoreWin(_appHelper.LocalizationService.GetString("Common_Window_Title"));
                 Shutdown();
                 return;
             }
