@@ -231,7 +231,8 @@ namespace tbmgr
             _plugin = new AppHelper.tbmgrMainPlugin();
 
 
-            _DpWinAuth = null;
+            _DpWinAuth = DPWinAuth.Instance;
+            _DpWinAuth.Init(this);
 
         }
 
@@ -1816,7 +1817,15 @@ namespace tbmgr
                     // shows the page and 90 does not.
                     if (_Authentimeout <= 60)
                     {
-                        NavTo(ViewID.Authentication);
+                        // With the host console installed, its identity dialog stands for the page.
+                        if (CommandLineService.HasValidDPCSPath && WindowsAuthenticate.Show())
+                        {
+                            NavToShellWorkItems();
+                        }
+                        else
+                        {
+                            NavTo(ViewID.Authentication);
+                        }
                     }
                     else
                     {

@@ -133,7 +133,7 @@ namespace tbmgr.ViewModel
         #region Attached Properties - Window object
         // for binding to wire window event to viewmodel's handler
         public static readonly DependencyProperty WindowProperty = DependencyProperty.RegisterAttached(
-            "Window", typeof(Window), typeof(ViewModelBase), new FrameworkPropertyMetadata(OnWindowChanged));
+            "Window", typeof(Window), typeof(BackupAuthViewModel), new FrameworkPropertyMetadata(OnWindowChanged));
         /// <summary>
         /// Static, so every instance shares the last window set through the attached property.
         /// </summary>
