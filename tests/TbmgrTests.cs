@@ -1,7 +1,8 @@
 // Tests of tbmgr, the main program, for the classes that load without WPF: the shell verb's path
-// lists and the error messages. AppHelper holds WPF-typed fields and App is a WPF Application, so
+// lists, the error messages and the resources. AppHelper holds WPF-typed fields and App is a WPF Application, so
 // neither loads under Mono; SendEmailSMTP and the start's command-line hand-over need them and are
 // followed through the code instead.
+extern alias tbmgrexe;
 using System.Globalization;
 using System.Threading;
 using tbmgr.Exceptions;
@@ -48,6 +49,19 @@ namespace Tests
             TBMException e = new TBMException(TBMgrError.TBGUI_SMTP_INVALID_EMAIL_ADDRESS, "Trust Boundary Manager");
 
             Assert.Equal("The e-mail address is not valid.", e.ErrorMesg);
+        }
+
+        [Fact]
+        public void LocalizationServiceGivesTheInvitationTemplateAndFillsTheProductTokens()
+        {
+            tbmgrexe::tbmgr.Service.LocalizationService service = tbmgrexe::tbmgr.Service.LocalizationService.Instance;
+
+            string template = service.GetEmailTemplate(tbmgrexe::tbmgr.Service.EmailTemplateType.InviteHTML);
+            string prompt = service.GetString("TBListVM_ErrMsg_SelectTBforAFile");
+
+            Assert.Contains("{INVAEE025D68FA441DEADEB40D9C0BC04B0}", template);
+            Assert.Contains("{TB4328901CCCEE45F8A96BE5DFA9300889}", template);
+            Assert.Equal("Choose the Trust Boundary in which to encrypt %1.", prompt);
         }
     }
 }
