@@ -7,6 +7,7 @@ using System.Net.Mail;
 using tbmgr.Exceptions;
 using tbmgr.Service;
 #else
+using tbmgr.Common;
 using tcshext.Exceptions;
 using tcshext.Service;
 #endif

@@ -2,6 +2,7 @@ namespace tcshext.Service
 {
     using System;
     using tbmgcpp;
+    using tbmgr.Common;
     using tcshext.Common;
     using tcshext.Exceptions;
 
