@@ -5,8 +5,8 @@
 extern alias tbmgrexe;
 using System.Globalization;
 using System.Threading;
-using tbmgr.Exceptions;
-using tbmgr.Service;
+using tbmgrexe::tbmgr.Exceptions;
+using tbmgrexe::tbmgr.Service;
 using Xunit;
 
 namespace Tests
@@ -54,9 +54,9 @@ namespace Tests
         [Fact]
         public void LocalizationServiceGivesTheInvitationTemplateAndFillsTheProductTokens()
         {
-            tbmgrexe::tbmgr.Service.LocalizationService service = tbmgrexe::tbmgr.Service.LocalizationService.Instance;
+            LocalizationService service = LocalizationService.Instance;
 
-            string template = service.GetEmailTemplate(tbmgrexe::tbmgr.Service.EmailTemplateType.InviteHTML);
+            string template = service.GetEmailTemplate(EmailTemplateType.InviteHTML);
             string prompt = service.GetString("TBListVM_ErrMsg_SelectTBforAFile");
 
             Assert.Contains("{INVAEE025D68FA441DEADEB40D9C0BC04B0}", template);

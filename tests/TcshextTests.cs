@@ -10,6 +10,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using tbmgcpp;
+using tbmgr.Common;
 using tcshext.Common;
 using tcshext;
 using tcshext.Exceptions;
