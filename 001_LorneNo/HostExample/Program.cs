@@ -71,7 +71,7 @@ namespace LorneNoHostExample
             alice.CreateContact("Dave", "dave@example.com", enContactChannelType.ECCH_EMAIL, ref dave);
             alice.CreateTrustBoundary("Alpha", "", ref alpha);
             Console.WriteLine("  TBInvite: " + alice.TBInvite(alpha, ref invitation, bob, dave) + ", to: " + invitation.to);
-            string[] sent = SendQueued(alice, wakeUp, invitation, 1);
+            SendQueued(alice, wakeUp, invitation, 1);
             foreach (long id in invitation.invitationIds)
             {
                 Console.WriteLine("  invitation " + id + " mail status in the backend: " + alice.GetInvitationMailStatus(id) + " (1 = sent)");
@@ -93,42 +93,6 @@ namespace LorneNoHostExample
             Console.WriteLine("  the mail is now read: " + !received.UnRead);
             PrintTBs(alice);
             PrintWorkItems(alice);
-
-            Console.WriteLine();
-            Console.WriteLine("== Bob (his own backend) accepts Alpha from the mail he got; his acceptance arrives in Alice's Inbox");
-            string code = AttachmentText(outlook, sent[0], "Alpha.tmi");
-            TBMLetter acceptance = AsOtherUser("bob", "Bob", "bob@example.com", b =>
-            {
-                uiTBExchangeInfo info = null;
-                TBMLetter letter = null;
-                Console.WriteLine("  Bob's TBSetupFromCode: " + b.TBSetupFromCode(code, ref info) + ", TBAccept: " + b.TBAccept(info, code, ref letter));
-                return letter;
-            });
-            Deliver(outlook, "Bob", "bob@example.com", "Accepted Alpha Trust Boundary", "Alpha.tma", acceptance.attachment);
-            Console.WriteLine("  the add-in confirmed Bob automatically and queued the confirmation letter:");
-            WaitForMail(sent.Length + 1);
-            PrintMail(outlook, Directory.GetFiles(MailItem.OutboxFolder, "*.eml").OrderBy(f => f).Last());
-            PrintMembers(alice, alpha);
-
-            Console.WriteLine();
-            Console.WriteLine("== tbmgr moves Alpha's other members into \"Alpha 2\" without Dave");
-            dBTB alpha2 = null;
-            TBMLetter removal = null;
-            Console.WriteLine("  TBRemoveMember: " + alice.TBRemoveMember(alpha.tbId, "Alpha 2", ref alpha2, ref removal, dave));
-            if (removal != null)
-            {
-                SendQueued(alice, wakeUp, removal, 1, "Alpha");
-            }
-            PrintTBs(alice);
-
-            Console.WriteLine();
-            Console.WriteLine("== Alice adds her work account; Outlook's auto-discovery completes");
-            outlook.Session.AddAccount("Alice at work", "alice@corp.example.com");
-            WaitUntil(() => alice.GetOutlookAccounts(ref accounts) >= 0 && accounts.Length == 2);
-            foreach (uiOutlookAccount a in accounts)
-            {
-                Console.WriteLine("  account published to the backend: " + a.Name + " <" + a.Email + ">" + (a.Default == 1 ? " (default)" : ""));
-            }
 
             Console.WriteLine();
             Console.WriteLine("== Outlook unloads the add-in");
@@ -204,24 +168,6 @@ namespace LorneNoHostExample
             }
         }
 
-        /// <summary>The text of an attachment of a sent mail, read back through Outlook.</summary>
-        private static string AttachmentText(Application outlook, string file, string name)
-        {
-            MailItem mail = (MailItem)outlook.CreateItemFromTemplate(file);
-            foreach (Attachment a in mail.Attachments)
-            {
-                if (a.FileName == name)
-                {
-                    string tmp = Path.GetTempFileName();
-                    a.SaveAsFile(tmp);
-                    string text = File.ReadAllText(tmp);
-                    File.Delete(tmp);
-                    return text;
-                }
-            }
-            return null;
-        }
-
         /// <summary>A mail with one exchange attachment arrives in Alice's Inbox.</summary>
         private static MailItem Deliver(Application outlook, string senderName, string senderEmail, string subject, string fileName, string content)
         {
@@ -266,16 +212,6 @@ namespace LorneNoHostExample
             foreach (uiTBRepository tb in tbs ?? new uiTBRepository[0])
             {
                 Console.WriteLine("  Alice's backend: TB \"" + tb.TBName + "\" of " + tb.ownerName + ", " + tb.memberStatus + (tb.isMine ? " (hers)" : ""));
-            }
-        }
-
-        private static void PrintMembers(TBBackendProxy backend, dBTB tb)
-        {
-            uiTBMemberRepository[] members = null;
-            backend.ListUITBRepositoryMembers(tb.tbId, ref members);
-            foreach (uiTBMemberRepository m in members ?? new uiTBMemberRepository[0])
-            {
-                Console.WriteLine("  Alice's backend: " + tb.name + " member " + m.UserName + ", " + m.memberStatus);
             }
         }
 
