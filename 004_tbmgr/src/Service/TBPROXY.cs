@@ -2301,7 +2301,7 @@ namespace tbmgr.Service
             {
                 // TBGUI_INVITE_ALREADY_MEMBER passes through unchanged, so callers can tell an
                 // existing member from other failures. Every other negative code becomes
-                // TBGUI_CONFIRM_FAILED.
+                // TBGUI_CONFIRM_NEWMEMBER_FAILED.
                 throw new TBMException(error == TBMgrError.TBGUI_INVITE_ALREADY_MEMBER ? error : TBMgrError.TBGUI_CONFIRM_NEWMEMBER_FAILED, _appHelper.ProductName);
             }
             // A successful confirm must yield a letter; a null letter is reported as an internal
