@@ -2091,7 +2091,7 @@ namespace tbmgr.Common
                 _processWindow.Close();
             }
             //GUI-KR-13-007 - Need to set back to the main window covers the old Auth window after Cancel. 
-            if (_appHelper.TheCurrentRunningView == _appHelper.TheMotherView)
+            if (_appHelper.TheCurrentRunningView != null && _appHelper.TheCurrentRunningView == _appHelper.TheMotherView)
             {
                 WinIdle.SetForegroundWindow(_appHelper.TheCurrentRunningView.Handle);
             }

@@ -3,7 +3,7 @@ namespace tbmgr.Model
     /// <summary>
     /// Plain holder for a login name and e-mail address; it raises no change notifications.
     /// </summary>
-    class LoginInfo
+    public class LoginInfo
     {
             
         public LoginInfo(string name, string emailAddress)

@@ -1,6 +1,7 @@
 using DigitalPersona.Application.SDK.Plugin;
 
 using tbmgr;
+using tbmgr.Model;
 using tbmgrplugin.View;
 
 namespace tbmgrplugin {
@@ -20,10 +21,18 @@ namespace tbmgrplugin {
         }
 
         /// <summary>
-        /// The node the console lists and shows: tbmgr's Gmail settings page. Built on first read.
+        /// The node the console lists and shows: tbmgr's Gmail settings page. Built on first read,
+        /// for the saved profile: the console has no Welcome page to hand it the name and address.
         /// </summary>
         public IConsolePage Node {
-            get { return this._node ?? (this._node = new GmailNode(this, _appHelper)); }
+            get {
+                if (this._node == null) {
+                    string name, emailAddress;
+                    _appHelper.TBProxy.GetUserProfileSettings(out name, out emailAddress);
+                    this._node = new GmailNode(this, _appHelper, new LoginInfo(name, emailAddress));
+                }
+                return this._node;
+            }
         }
     }
 }
