@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using tbmgcpp;
@@ -227,10 +228,10 @@ namespace Tests
         /// <summary>
         /// A local SMTP server that keeps each message as a file under mailbox/new.
         /// </summary>
-        private static Process StartMailServer(int port, string mailbox)
+        private static Process StartMailServer(int port, string mailbox, string options = "")
         {
             Process server = Process.Start(new ProcessStartInfo("/usr/bin/python3",
-                "-m aiosmtpd -n -l 127.0.0.1:" + port + " -c aiosmtpd.handlers.Mailbox " + mailbox)
+                "-m aiosmtpd -n -l 127.0.0.1:" + port + options + " -c aiosmtpd.handlers.Mailbox " + mailbox)
             { UseShellExecute = false });
             for (int i = 0; i < 100 && !Listening(port); i++)
             {
@@ -345,6 +346,42 @@ namespace Tests
             }
             finally
             {
+                server.Kill();
+                server.WaitForExit();
+            }
+        }
+
+        [Fact]
+        public void SendEmailSMTPDeliversOverImplicitSSL()
+        {
+            // A server that speaks TLS from its first byte (as on port 465), with a certificate
+            // that only this test trusts.
+            string key = Path.Combine(_root, "key.pem");
+            string certificateFile = Path.Combine(_root, "cert.pem");
+            Process openssl = Process.Start(new ProcessStartInfo("openssl", "req -x509 -newkey rsa:2048 -nodes -days 1 -subj /CN=127.0.0.1 -keyout "
+                + key + " -out " + certificateFile) { UseShellExecute = false, RedirectStandardError = true });
+            openssl.StandardError.ReadToEnd();
+            openssl.WaitForExit();
+            string trusted = new X509Certificate2(certificateFile).GetCertHashString();
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => certificate.GetCertHashString() == trusted;
+            int port = FreePort();
+            string mailbox = Path.Combine(_root, "mailbox");
+            Process server = StartMailServer(port, mailbox, " --smtpscert " + certificateFile + " --smtpskey " + key);
+            try
+            {
+                TBBackendProxy proxy;
+                tbdistchannelinfo info = Mail(port, Invitation(out proxy));
+                info.useSSL = true;
+
+                Assert.True(SendAndWait(new AppHelper(), info).isSuccess);
+
+                string message = File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(mailbox, "new"))));
+                Assert.Contains("filename=Projects.tmc", message);
+                Assert.Contains(Convert.ToBase64String(Encoding.UTF8.GetBytes("CONFIRMATION-CODE-0123456789")), message);
+            }
+            finally
+            {
+                ServicePointManager.ServerCertificateValidationCallback = null;
                 server.Kill();
                 server.WaitForExit();
             }

@@ -1,16 +1,18 @@
 // Stands in for the CDO for Windows mail library (cdosys): the coclasses CDO.Message and
 // CDO.Configuration and the CDO.CdoConfiguration field names, beside the programs' own CDO and
-// ADODB interface declarations. Message.Send hands the mail on to System.Net.Mail.SmtpClient, with
-// the server, port, SSL and credentials taken from the configuration fields. These are managed
-// classes called directly; no COM binding is involved.
+// ADODB interface declarations. Message.Send hands the mail on to MailKit's SmtpClient, with the
+// server, port, SSL and credentials taken from the configuration fields: smtpusessl opens TLS on
+// connect (implicit SSL, as CDO does), else the connection stays plain; the server certificate is
+// checked against what the system trusts. These are managed classes called directly; no COM
+// binding is involved.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Mail;
-using System.Net.Mime;
 using System.Text;
+using MailKit.Net.Smtp;
+using MailKit.Security;
+using MimeKit;
 
 namespace CDO
 {
@@ -104,51 +106,59 @@ namespace CDO
         /// </summary>
         public void Send()
         {
-            using (MailMessage mail = new MailMessage())
+            MimeMessage mail = new MimeMessage();
+            mail.From.Add(MailboxAddress.Parse(From));
+            foreach (string address in (To ?? "").Split(';'))
             {
-                mail.From = new MailAddress(From);
-                foreach (string address in (To ?? "").Split(';'))
-                {
-                    if (address.Trim().Length > 0) mail.To.Add(new MailAddress(address.Trim()));
-                }
-                mail.Subject = Subject;
-                // The bodies go as alternative views: the transfer encoding is set per view.
-                if (!String.IsNullOrEmpty(TextBody)) mail.AlternateViews.Add(ViewOf(TextBody, _textBodyPart, MediaTypeNames.Text.Plain));
-                if (!String.IsNullOrEmpty(HTMLBody)) mail.AlternateViews.Add(ViewOf(HTMLBody, _htmlBodyPart, MediaTypeNames.Text.Html));
+                if (address.Trim().Length > 0) mail.To.Add(MailboxAddress.Parse(address.Trim()));
+            }
+            mail.Subject = Subject;
+            Multipart bodies = new Multipart("alternative");
+            if (!String.IsNullOrEmpty(TextBody)) bodies.Add(PartOf(TextBody, _textBodyPart, "plain"));
+            if (!String.IsNullOrEmpty(HTMLBody)) bodies.Add(PartOf(HTMLBody, _htmlBodyPart, "html"));
+            mail.Body = bodies;
+            if (_attachments.Count > 0)
+            {
+                Multipart mixed = new Multipart("mixed") { bodies };
                 foreach (KeyValuePair<string, byte[]> attachment in _attachments)
                 {
-                    mail.Attachments.Add(new Attachment(new MemoryStream(attachment.Value), attachment.Key));
+                    mixed.Add(new MimePart("application", "octet-stream")
+                    {
+                        Content = new MimeContent(new MemoryStream(attachment.Value)),
+                        ContentDisposition = new ContentDisposition(ContentDisposition.Attachment),
+                        ContentTransferEncoding = ContentEncoding.Base64,
+                        FileName = attachment.Key
+                    });
                 }
+                mail.Body = mixed;
+            }
 
-                using (SmtpClient client = new SmtpClient((string)Configuration[CdoConfiguration.cdoSMTPServer]))
+            using (SmtpClient client = new SmtpClient())
+            {
+                object timeout = Configuration[CdoConfiguration.cdoSMTPConnectionTimeout];
+                if (timeout != null) client.Timeout = Convert.ToInt32(timeout) * 1000;
+                object port = Configuration[CdoConfiguration.cdoSMTPServerPort];
+                object useSsl = Configuration[CdoConfiguration.cdoSMTPUseSSL];
+                client.Connect((string)Configuration[CdoConfiguration.cdoSMTPServer], port == null ? 25 : Convert.ToInt32(port),
+                    useSsl != null && Convert.ToBoolean(useSsl) ? SecureSocketOptions.SslOnConnect : SecureSocketOptions.None);
+                object authenticate = Configuration[CdoConfiguration.cdoSMTPAuthenticate];
+                // As CDO: a user name and password go to a server that offers AUTH.
+                if (authenticate != null && Convert.ToInt32(authenticate) == (int)CdoProtocolsAuthentication.cdoBasic
+                    && Configuration[CdoConfiguration.cdoSendUserName] != null && client.Capabilities.HasFlag(SmtpCapabilities.Authentication))
                 {
-                    object port = Configuration[CdoConfiguration.cdoSMTPServerPort];
-                    if (port != null) client.Port = Convert.ToInt32(port);
-                    object useSsl = Configuration[CdoConfiguration.cdoSMTPUseSSL];
-                    client.EnableSsl = useSsl != null && Convert.ToBoolean(useSsl);
-                    object timeout = Configuration[CdoConfiguration.cdoSMTPConnectionTimeout];
-                    if (timeout != null) client.Timeout = Convert.ToInt32(timeout) * 1000;
-                    object authenticate = Configuration[CdoConfiguration.cdoSMTPAuthenticate];
-                    int authentication = authenticate == null ? (int)CdoProtocolsAuthentication.cdoAnonymous : Convert.ToInt32(authenticate);
-                    if (authentication == (int)CdoProtocolsAuthentication.cdoNTLM)
-                    {
-                        client.UseDefaultCredentials = true;
-                    }
-                    else if (authentication == (int)CdoProtocolsAuthentication.cdoBasic && Configuration[CdoConfiguration.cdoSendUserName] != null)
-                    {
-                        client.Credentials = new NetworkCredential(Convert.ToString(Configuration[CdoConfiguration.cdoSendUserName]),
-                            Convert.ToString(Configuration[CdoConfiguration.cdoSendPassword]));
-                    }
-                    client.Send(mail);
+                    client.Authenticate(Convert.ToString(Configuration[CdoConfiguration.cdoSendUserName]),
+                        Convert.ToString(Configuration[CdoConfiguration.cdoSendPassword]));
                 }
+                client.Send(mail);
+                client.Disconnect(true);
             }
         }
 
         /// <summary>
-        /// A body as a view in its part's charset (else the message's; else UTF-8) and transfer
-        /// encoding.
+        /// A body as a text part in its part's charset (else the message's; else UTF-8) and
+        /// transfer encoding.
         /// </summary>
-        private AlternateView ViewOf(string body, MessageBodyPart part, string mediaType)
+        private TextPart PartOf(string body, MessageBodyPart part, string subtype)
         {
             Encoding encoding = Encoding.UTF8;
             string charset = part.Charset ?? _bodyPart.Charset;
@@ -162,14 +172,15 @@ namespace CDO
             catch (NotSupportedException)
             {
             }
-            AlternateView view = AlternateView.CreateAlternateViewFromString(body, encoding, mediaType);
+            TextPart text = new TextPart(subtype);
+            text.SetText(encoding, body);
             switch ((part.ContentTransferEncoding ?? "").ToLowerInvariant())
             {
-                case "quoted-printable": view.TransferEncoding = TransferEncoding.QuotedPrintable; break;
-                case "base64": view.TransferEncoding = TransferEncoding.Base64; break;
-                case "7bit": view.TransferEncoding = TransferEncoding.SevenBit; break;
+                case "quoted-printable": text.ContentTransferEncoding = ContentEncoding.QuotedPrintable; break;
+                case "base64": text.ContentTransferEncoding = ContentEncoding.Base64; break;
+                case "7bit": text.ContentTransferEncoding = ContentEncoding.SevenBit; break;
             }
-            return view;
+            return text;
         }
     }
 
