@@ -1,12 +1,14 @@
 // Tests of tbmgr, the main program, for the classes that load without WPF: the shell verb's path
-// lists, the error messages and the resources. AppHelper holds WPF-typed fields and App is a WPF Application, so
+// lists, the error messages, the resources and the identity dialogs of its start. AppHelper holds WPF-typed fields and App is a WPF Application, so
 // neither loads under Mono; SendEmailSMTP and the start's command-line hand-over need them and are
 // followed through the code instead.
 extern alias tbmgrexe;
+using System;
 using System.Globalization;
 using System.Threading;
 using tbmgrexe::tbmgr.Exceptions;
 using tbmgrexe::tbmgr.Service;
+using DPVerifyIdentity.ProSDK;
 using Xunit;
 
 namespace Tests
@@ -62,6 +64,32 @@ namespace Tests
             Assert.Contains("{INVAEE025D68FA441DEADEB40D9C0BC04B0}", template);
             Assert.Contains("{TB4328901CCCEE45F8A96BE5DFA9300889}", template);
             Assert.Equal("Choose the Trust Boundary in which to encrypt %1.", prompt);
+        }
+
+        [Fact]
+        public void AuthenticationDialogKeepsTheSignedInUsersSecretAndRefusesAnotherUser()
+        {
+            // As DPWinAuth: the dialog for the signed-in user, DOMAIN\name.
+            AuthenticationDialog dialog = new AuthenticationDialog();
+            string secret;
+
+            Assert.True(dialog.ShowDialogWriteSecret("tbmgr-test", "s3cret"));
+            Assert.True(dialog.ShowDialogReadSecret("tbmgr-test", out secret));
+            Assert.Equal("s3cret", secret);
+            Assert.True(dialog.ShowDialogWriteSecret("tbmgr-test", null));
+            Assert.False(dialog.SecretExists("tbmgr-test"));
+
+            AuthenticationDialog other = new AuthenticationDialog(Environment.UserDomainName + "\\not-" + Environment.UserName);
+            Assert.False(other.ShowDialogWriteSecret("tbmgr-test", "other"));
+        }
+
+        [Fact]
+        public void IdentificationDialogNamesTheSignedInUser()
+        {
+            IdentificationDialog dialog = new IdentificationDialog();
+
+            Assert.True(dialog.ShowDialog());
+            Assert.Equal(Environment.UserDomainName + "\\" + Environment.UserName, dialog.AuthenticatedUserName);
         }
     }
 }
