@@ -91,6 +91,7 @@ namespace tbmgr
             }
             else
             {
+                _appHelper.UserFullNameEmail = name + "\r" + email;
                 _appHelper.StartUpWindowsAuthentication();
             }
         }

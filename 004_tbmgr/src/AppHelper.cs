@@ -1693,7 +1693,8 @@ namespace tbmgr
                     }
                     else
                     {
-                        NavTo(ViewID.Home); //work item null
+                        // An exchange start (-ex) has no work item and opens the TB list.
+                        NavTo(_commandParameter == CommandParameter.COMMANDPARAM_IS_TCEXCAHNGE ? ViewID.TBList : ViewID.Home); //work item null
                     }
                     return;    //Add and idle startup,then we do no other work
                 }
