@@ -320,6 +320,7 @@ namespace tbmgr.ViewModel
 					IsEnabledConfirm = true;
 				}
 				OnPropertyChanged("PasswordStrength");
+				OnPropertyChanged("RES_PasswordStrengthText");
 			}
 		}
 		private bool _isEnabledConfirm;
