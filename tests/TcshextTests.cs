@@ -423,5 +423,13 @@ namespace Tests
             TBMException e = Assert.Throws<TBMException>(() => new tcshext.Common.SendEmailSMTP(Mail(FreePort(), 0), appHelper).SendEmail());
             Assert.Equal(TBMgrError.TBGUI_SMTP_TEST_EMAIL_FAILED, e.ErrorCode);
         }
+
+        [Fact]
+        public void PasswordPromptsForSeveralPathsHoldNoPlaceholder()
+        {
+            // AppHelper shows these as they are; the paths go to the prompt's tooltip.
+            Assert.DoesNotContain("%1", LocalizationService.Instance.GetString("Tcshext_Msg_RemoveFolders"));
+            Assert.DoesNotContain("%1", LocalizationService.Instance.GetString("Tcshext_Msg_RemoveFiles"));
+        }
     }
 }
