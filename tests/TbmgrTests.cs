@@ -4,6 +4,8 @@
 // followed through the code instead.
 extern alias tbmgrexe;
 using System.Globalization;
+using System.IO;
+using System.Text;
 using System.Threading;
 using tbmgrexe::tbmgr.Exceptions;
 using tbmgrexe::tbmgr.Service;
@@ -62,6 +64,15 @@ namespace Tests
             Assert.Contains("{INVAEE025D68FA441DEADEB40D9C0BC04B0}", template);
             Assert.Contains("{TB4328901CCCEE45F8A96BE5DFA9300889}", template);
             Assert.Equal("Choose the Trust Boundary in which to encrypt %1.", prompt);
+        }
+
+        [Fact]
+        public void TheHelpFileThatHelpServiceOpensShipsNextToTbmgr()
+        {
+            string exeDir = Path.GetDirectoryName(new System.Uri(typeof(LocalizationService).Assembly.CodeBase).LocalPath);
+            byte[] chm = File.ReadAllBytes(Path.Combine(exeDir, "Help", "en", "HPTCHelp.chm"));
+
+            Assert.Equal("ITSF", Encoding.ASCII.GetString(chm, 0, 4));
         }
     }
 }

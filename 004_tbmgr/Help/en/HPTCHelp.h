@@ -1,0 +1,5 @@
+#define IDH_HOME 1001
+#define IDH_EMAIL 1003
+#define IDH_TBLIST 1005
+#define IDH_MEMBERS 1009
+#define IDH_PREFERENCES 1017
