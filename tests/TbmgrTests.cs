@@ -5,6 +5,8 @@
 extern alias tbmgrexe;
 using System;
 using System.Globalization;
+using System.IO;
+using System.Text;
 using System.Threading;
 using tbmgrexe::tbmgr.Exceptions;
 using tbmgrexe::tbmgr.Service;
@@ -90,6 +92,15 @@ namespace Tests
 
             Assert.True(dialog.ShowDialog());
             Assert.Equal(Environment.UserDomainName + "\\" + Environment.UserName, dialog.AuthenticatedUserName);
+        }
+
+        [Fact]
+        public void TheHelpFileThatHelpServiceOpensShipsNextToTbmgr()
+        {
+            string exeDir = Path.GetDirectoryName(new System.Uri(typeof(LocalizationService).Assembly.CodeBase).LocalPath);
+            byte[] chm = File.ReadAllBytes(Path.Combine(exeDir, "Help", "en", "HPTCHelp.chm"));
+
+            Assert.Equal("ITSF", Encoding.ASCII.GetString(chm, 0, 4));
         }
     }
 }
