@@ -170,7 +170,7 @@ namespace Tests
         }
 
         [Fact]
-        public void RemoveMember_MovesTheGroupToANewKeyAndInvitesTheOthers()
+        public void RemoveMember_MovesTheGroupToANewKeyAndInvitesTheSelected()
         {
             dBTB tb = NewTB("Team");
             string folder = Dir("team");
@@ -185,7 +185,8 @@ namespace Tests
 
             dBTB newTb = null;
             TBMLetter letter = null;
-            Assert.Equal(0, _proxy.TBRemoveMember(tb.tbId, "Team", ref newTb, ref letter, ivan));
+            // tbmgr passes the members left selected, the ones carried into the new group: Ivan is removed.
+            Assert.Equal(0, _proxy.TBRemoveMember(tb.tbId, "Team", ref newTb, ref letter, petra));
             Assert.Equal(enEmailType.TB_EMAIL_REMOVE_MEMBER, letter.type);
             Assert.Equal("petra@example.org", letter.to);
             dBTB[] tbs = null;
@@ -201,6 +202,108 @@ namespace Tests
             Side("owner");
             Assert.Equal(0, _proxy.SpotEncrypt(0, new[] { file }));
             Assert.Equal("secret", File.ReadAllText(file));
+        }
+
+        [Fact]
+        public void MemberList_TbIdZero_GivesMembersAndInviteesOfEveryTBOncePerContact()
+        {
+            dBTB a = NewTB("A"), b = NewTB("B");
+            uiUserContact ivan = null, petra = null;
+            _proxy.CreateContact("Ivan", "ivan@example.org", enContactChannelType.ECCH_EMAIL, ref ivan);
+            _proxy.CreateContact("Petra", "petra@example.org", enContactChannelType.ECCH_EMAIL, ref petra);
+            Enrol(a, ivan, "ivan");
+            TBMLetter letter = null;
+            _proxy.TBInvite(b, ref letter, ivan, petra);
+
+            uiTBMemberRepository[] list = null;
+            Assert.Equal(0, _proxy.ListUITBRepositoryMembers(0, ref list));
+            Assert.Equal(2, list.Length);
+            uiTBMemberRepository i = list.Single(m => m.userId == ivan.userId), p = list.Single(m => m.userId == petra.userId);
+            Assert.Equal(new object[] { a.tbId, enMemberShipOrInvitationStatus.TB_MEMBER }, new object[] { i.tbId, i.memberStatus });
+            Assert.Equal(new object[] { b.tbId, enMemberShipOrInvitationStatus.INVITED_TO_TB }, new object[] { p.tbId, p.memberStatus });
+        }
+
+        private uiTBRepository SharedRow(long userId)
+        {
+            uiTBRepository[] rows = null;
+            Assert.Equal(0, _proxy.GetUITBRepositoryCommonWithAGivenMember(userId, ref rows));
+            return Assert.Single(rows);
+        }
+
+        [Fact]
+        public void SharedTBRows_OfferEachExchangeStep_AndTheFinishedExchangeLeavesTheTBsOwnRow()
+        {
+            _proxy.SetTbOwnerSettings("Olga", "olga@example.org");
+            dBTB tb = NewTB("Project");
+            uiUserContact petra = null;
+            _proxy.CreateContact("Petra", "petra@example.org", enContactChannelType.ECCH_EMAIL, ref petra);
+            TBMLetter letter = null;
+            _proxy.TBInvite(tb, ref letter, petra);
+            Assert.Equal(enMemberShipOrInvitationStatus.INVITED_TO_TB, SharedRow(petra.userId).memberStatus);
+
+            // The invitee opens the inviter's page: the invitation's row accepts with its work item, as TBAction does.
+            Side("invitee");
+            _proxy.SetTbOwnerSettings("Petra", "petra@example.org");
+            dBWorkItem item = null;
+            uiTBExchangeInfo info = null;
+            _proxy.TBSetupFromFile(Write("Project.tmi", letter.attachment), ref item, ref info);
+            long olga = info.inviter.userId;
+            uiTBRepository row = SharedRow(olga);
+            Assert.Equal(new object[] { -1L, false, enMemberShipOrInvitationStatus.INVITED_TO_TB, item.workItemId },
+                new object[] { row.dbTb.tbId, row.isMine, row.memberStatus, row.workItem.workItemId });
+            Assert.Equal(0, _proxy.TBSetupFromDatabase(row.workItem, ref info));
+            Assert.Equal(0, _proxy.TBAccept(info, row.workItem.content, ref letter));
+            row = SharedRow(olga);
+            Assert.Equal(new object[] { enMemberShipOrInvitationStatus.ACCEPTED_TB_INVITE, item.workItemId }, new object[] { row.memberStatus, row.workItem.workItemId });
+            string code = null;
+            Assert.Equal(0, _proxy.GenerateTBInvitationOOBCheck(row.dbTb.tbId, ref code));
+            long joined = row.dbTb.tbId;
+            // The acceptance was sent: the send-completion handler removes CureentWorkitemID, the row's item.
+            Assert.Equal(0, _proxy.RemoveWorkItem(row.workItem.workItemId));
+
+            // The owner's row for Petra carries the acceptance's work item, which TBConfirmAsync confirms.
+            Side("owner");
+            _proxy.TBSetupFromFile(Write("Project.tma", letter.attachment), ref item, ref info);
+            row = SharedRow(petra.userId);
+            Assert.Equal(new object[] { enMemberShipOrInvitationStatus.ACCEPTED_TB_INVITE, item.workItemId }, new object[] { row.memberStatus, row.workItem.workItemId });
+            Assert.Equal(0, _proxy.TBConfirm(row.workItem.content, null, ref letter));
+
+            // tcshext completes the .tmc and removes its item: the TB list has the TB's own row.
+            Side("invitee");
+            _proxy.TBSetupFromFile(Write("Project.tmc", letter.attachment), ref item, ref info);
+            uiConfirmationInfo done = null;
+            Assert.Equal(0, _proxy.TBCompleteConfirmation(item.content, ref done));
+            _proxy.RemoveWorkItem(item.workItemId);
+            uiTBRepository[] repos = null;
+            _proxy.RenameTrustBoundary(joined, "Ours");
+            _proxy.GetAllUITBRepository(ref repos);
+            Assert.Equal(new object[] { joined, "Ours", enMemberShipOrInvitationStatus.TB_MEMBER }, new object[] { Assert.Single(repos).dbTb.tbId, repos[0].Alias, repos[0].memberStatus });
+            _proxy.TBDeletion(joined, ref letter);
+            _proxy.GetAllUITBRepository(ref repos);
+            Assert.Empty(repos);
+        }
+
+        [Fact]
+        public void AddressBook_GivesTheFilesEntries_NoFileIsACancelledDialog()
+        {
+            uiUserContact[] picked = null;
+            Assert.Equal(-9004, _proxy.GetContactsFromAddressBook(ref picked));
+            File.WriteAllText(Path.Combine(_root, "owner", "addressbook.txt"), "Ivan Ivanov <ivan@example.org>\n\npetra@example.org\n");
+            Assert.Equal(0, _proxy.GetContactsFromAddressBook(ref picked));
+            Assert.Equal(new[] { "Ivan Ivanov", "ivan@example.org", "petra@example.org", "petra@example.org" },
+                picked.SelectMany(c => new[] { c.name, c.channels[0].address }));
+        }
+
+        [Fact]
+        public void OwnerAddress_TheOneSavedLastIsFirstAndLast()
+        {
+            uiOwnerSettings owner = null;
+            foreach (string email in new[] { "old@example.org", "new@example.org", "old@example.org" })
+            {
+                _proxy.SetTbOwnerSettings("Olga", email);
+                _proxy.GetTbOwnerSettings(ref owner);
+                Assert.Equal(new[] { email, email }, new[] { owner.channels[0].address, owner.channels.Last().address });
+            }
         }
 
         [Fact]

@@ -23,7 +23,7 @@ namespace tbmgcpp
         private const int TB_NAME_ALREADY_EXIST = -914, LICENCE_INVALID_CODE = -934, RESTORE_BADPSW = -10259;
         private const int PWD_WRONG_BKUPPWD = -10265, PWD_UNABLE_TO_RESTORE_EVEN_WITH_PWD = -10268;
         private const int EVENT_NOT_EXISTED = -9100, EVENT_CANNOT_CREATED = -9101, INVALID_WORKITEM = -10500;
-        private const int ADDRESSBOOK_APP_NOT_EXIST = -9017;
+        private const int ADDRESSBOOK_CANCELLED = -9004;
         private const int LICENCE_FREEMIUM = 2;
         private const string AddinKey = @"Software\Microsoft\Office\Outlook\Addins\LorneNo";
 
@@ -375,9 +375,36 @@ namespace tbmgcpp
             return OK;
         }
 
-        public int GetUITBRepositoryCommonWithAGivenMember(long userId, ref uiTBRepository[] tbs)
+        /// <summary>
+        /// The groups that contact belongs to, then those with a pending exchange with it: from the
+        /// exchange's work item when one is queued, else from the invitation, with the exchange's status.
+        /// </summary>
+        public unsafe int GetUITBRepositoryCommonWithAGivenMember(long userId, ref uiTBRepository[] tbs)
         {
-            tbs = TBStore.Read(db => db.TBs.Where(t => db.Members.Any(m => m.TbId == t.Id && m.UserId == userId)).Select(t => ToRepository(db, t)).ToArray());
+            List<uiTBRepository> pending = new List<uiTBRepository>();
+            foreach (dBWorkItem wi in ListWorkItemsOfType(enWorkItemType.TBEXCHANGE))
+            {
+                uiTBExchangeInfo x = null;
+                if (TBSetupFromDatabase(wi, ref x) < 0 || x.invitation.state == enExchangeStatus.XCHNG_STATE_COMPLETED
+                    || (x.invitation.type == enRole.ROLE_INVITER ? x.invitee : x.inviter).userId != userId)
+                {
+                    continue;
+                }
+                uiTBRepository r = new uiTBRepository();
+                WithNativeItem(wi, p => FillInTBRepoWorkItemFields(r, x, p));
+                pending.Add(r);
+            }
+            tbs = TBStore.Read(db => db.TBs.Where(t => db.Members.Any(m => m.TbId == t.Id && m.UserId == userId)).Select(t => ToRepository(db, t)).Concat(pending)
+                .Concat(db.Invitations.Where(i => i.UserId == userId && i.State != DBInvitation.tState.XCHNG_STATE_COMPLETED && db.TB(i.TbId) != null && !pending.Any(r => r.dbTb.tbId == i.TbId))
+                    .Select(i =>
+                    {
+                        uiTBRepository r = ToRepository(db, db.TB(i.TbId));
+                        if (i.Role == enRole.ROLE_INVITER)
+                        {
+                            SetInvitationAndActionStateForInviter(i.State, r);
+                        }
+                        return r;
+                    })).ToArray());
             return OK;
         }
 
@@ -417,10 +444,25 @@ namespace tbmgcpp
             return OK;
         }
 
+        /// <summary>
+        /// The address book belongs to the mail program, which this engine cannot reach: the people picked
+        /// there are the lines "Name &lt;address&gt;" of addressbook.txt in the data folder; no file = a cancelled dialog.
+        /// </summary>
         public int GetContactsFromAddressBook(ref uiUserContact[] contacts)
         {
-            // The address book belongs to the mail program, which this engine cannot reach.
-            return ADDRESSBOOK_APP_NOT_EXIST;
+            string file = Path.Combine(TBStore.DataDir, "addressbook.txt");
+            if (!File.Exists(file))
+            {
+                return ADDRESSBOOK_CANCELLED;
+            }
+            contacts = File.ReadAllLines(file).Where(l => l.Trim().Length > 0).Select(l =>
+            {
+                int lt = l.IndexOf('<');
+                string address = l.Substring(lt + 1).Trim().TrimEnd('>').Trim();
+                string name = lt > 0 ? l.Substring(0, lt).Trim() : "";
+                return new uiUserContact { name = name.Length > 0 ? name : address, channels = new[] { new uiUserContactChannel { address = address, type = enContactChannelType.ECCH_EMAIL } } };
+            }).ToArray();
+            return OK;
         }
 
         public int CreateContact(string name, string email, enContactChannelType type, ref uiUserContact contact)
@@ -504,10 +546,12 @@ namespace tbmgcpp
             return TBStore.Write(db => db.Members.RemoveAll(m => m.Id == memberId) > 0 ? OK : INVALID_PARAMETER);
         }
 
+        /// <summary>tbId 0 = the members of every group, one entry per contact.</summary>
         public int ListMembers(long tbId, ref uiTBMember[] members)
         {
-            members = TBStore.Read(db => db.Members.Where(m => m.TbId == tbId && db.Contact(m.UserId) != null)
-                .Select(m => ToMember(db, db.Contact(m.UserId), tbId, m.Id)).ToArray());
+            members = TBStore.Read(db => db.Members.Where(m => (tbId == 0 || m.TbId == tbId) && db.Contact(m.UserId) != null)
+                .GroupBy(m => m.UserId).Select(g => g.First())
+                .Select(m => ToMember(db, db.Contact(m.UserId), m.TbId, m.Id)).ToArray());
             return OK;
         }
 
@@ -520,18 +564,23 @@ namespace tbmgcpp
         {
             uiTBMember[] list = null;
             ListMembers(tbId, ref list);
-            Append(ref members, list.Select(m => new uiTBMemberRepository { tbId = tbId, userId = m.userId, UserName = m.name, uimember = m, memberStatus = enMemberShipOrInvitationStatus.TB_MEMBER }));
+            Append(ref members, list.Select(m => new uiTBMemberRepository { tbId = m.tbId, userId = m.userId, UserName = m.name, uimember = m, memberStatus = enMemberShipOrInvitationStatus.TB_MEMBER }));
             return OK;
         }
 
-        /// <summary>People invited to the group and not members yet (inviter side, or the inviter seen by an invitee).</summary>
+        /// <summary>
+        /// People invited to the group and not members yet (inviter side, or the inviter seen by an invitee);
+        /// tbId 0 = of every group, leaving out contacts already listed.
+        /// </summary>
         private int ListInvitationsForMemberList(long tbId, enRole role, ref uiTBMemberRepository[] members)
         {
+            uiTBMemberRepository[] listed = members ?? new uiTBMemberRepository[0];
             Append(ref members, TBStore.Read(db => db.Invitations
-                .Where(i => i.TbId == tbId && i.Role == role && i.State != DBInvitation.tState.XCHNG_STATE_COMPLETED && db.Contact(i.UserId) != null)
+                .Where(i => (tbId == 0 || i.TbId == tbId) && i.Role == role && i.State != DBInvitation.tState.XCHNG_STATE_COMPLETED && db.Contact(i.UserId) != null)
+                .Where(i => !listed.Any(m => m.userId == i.UserId)).GroupBy(i => i.UserId).Select(g => g.First())
                 .Select(i =>
                 {
-                    uiTBMemberRepository r = new uiTBMemberRepository { tbId = tbId, userId = i.UserId, uimember = ToMember(db, db.Contact(i.UserId), tbId, 0) };
+                    uiTBMemberRepository r = new uiTBMemberRepository { tbId = i.TbId, userId = i.UserId, uimember = ToMember(db, db.Contact(i.UserId), i.TbId, 0) };
                     r.UserName = r.uimember.name;
                     r.memberStatus = ToStatus(i.State);
                     return r;
@@ -561,13 +610,13 @@ namespace tbmgcpp
             }
         }
 
-        /// <summary>Pending exchanges of the group go to the person they concern.</summary>
+        /// <summary>Pending exchanges of the group (tbId 0: of every group) go to the person they concern, in that group.</summary>
         private int ListWorkItemsForMemberList(long tbId, ref uiTBMemberRepository[] members)
         {
             foreach (dBWorkItem wi in ListWorkItemsOfType(enWorkItemType.TBEXCHANGE))
             {
                 uiTBExchangeInfo x = null;
-                if (TBSetupFromDatabase(wi, ref x) < 0 || x.tb.tbId != tbId)
+                if (TBSetupFromDatabase(wi, ref x) < 0 || (tbId != 0 && x.tb.tbId != tbId))
                 {
                     continue;
                 }
@@ -575,8 +624,12 @@ namespace tbmgcpp
                 uiTBMemberRepository r = (members ?? new uiTBMemberRepository[0]).FirstOrDefault(m => m.userId == peer.userId && peer.userId != 0);
                 if (r == null)
                 {
-                    r = new uiTBMemberRepository { tbId = tbId, userId = peer.userId, UserName = peer.name, uimember = peer };
+                    r = new uiTBMemberRepository { tbId = x.tb.tbId, userId = peer.userId, UserName = peer.name, uimember = peer };
                     Append(ref members, new[] { r });
+                }
+                else if (r.tbId != x.tb.tbId)
+                {
+                    continue;
                 }
                 r.memberStatus = ToStatus((DBInvitation.tState)x.invitation.state);
                 r.exchangeInfo = x;
@@ -997,17 +1050,16 @@ namespace tbmgcpp
 
         /// <summary>
         /// Removes members by moving the group into a new one: the folders are encrypted again with the
-        /// new key, the others are invited to it, and the old group is forgotten.
+        /// new key, the contacts passed (the ones carried into it) are invited to it, and the old group is forgotten.
         /// </summary>
-        public int TBRemoveMember(long oldTbId, string newTbName, ref dBTB newTb, ref TBMLetter letter, params uiUserContact[] removed)
+        public int TBRemoveMember(long oldTbId, string newTbName, ref dBTB newTb, ref TBMLetter letter, params uiUserContact[] kept)
         {
-            long[] removedIds = (removed ?? new uiUserContact[0]).Where(u => u != null).Select(u => u.userContactId).ToArray();
+            long[] stay = (kept ?? new uiUserContact[0]).Where(u => u != null).Select(u => u.userContactId).ToArray();
             if (!IsTBOwner(oldTbId))
             {
                 return INVALID_PARAMETER;
             }
             string[] folders = TBStore.Read(db => db.Folders.Where(f => f.TbId == oldTbId).Select(f => f.Path).ToArray());
-            long[] stay = TBStore.Read(db => db.Members.Where(m => m.TbId == oldTbId && !removedIds.Contains(m.UserId)).Select(m => m.UserId).ToArray());
             TBStore.Write(db => { DbTB old = db.TB(oldTbId); old.Name = old.Name + " (old)"; old.Alias = null; return OK; });
             dBTB created = null;
             int ret = CreateTrustBoundary(newTbName, "", ref created);
@@ -1359,7 +1411,7 @@ namespace tbmgcpp
             });
         }
 
-        /// <summary>The owner's name ("" until set) and addresses, newest last; no address gives null channels.</summary>
+        /// <summary>The owner's name ("" until set) and the address saved last; no address gives null channels.</summary>
         public int GetTbOwnerSettings(ref uiOwnerSettings owner)
         {
             owner = TBStore.Read(db => new uiOwnerSettings { ownername = db.OwnerName ?? "", channels = db.OwnerChannels.Count > 0 ? db.OwnerChannels.ToArray() : null });
@@ -1376,8 +1428,8 @@ namespace tbmgcpp
                 }
                 if (!string.IsNullOrWhiteSpace(email))
                 {
-                    db.OwnerChannels.RemoveAll(c => string.Equals(c.address, email, StringComparison.OrdinalIgnoreCase));
-                    db.OwnerChannels.Add(new uiUserContactChannel { address = email });
+                    // The new address replaces the old one, so the first and the last channel agree.
+                    db.OwnerChannels = new List<uiUserContactChannel> { new uiUserContactChannel { address = email } };
                 }
                 return OK;
             });
