@@ -20,7 +20,7 @@ namespace LorneNo
 
 		private const int TBGUI_OUTLOOKADDIN_SEND_EMAIL_FAILED = -9012;
 
-		private static string tmpPath = @"c:\temp\";
+		private static string tmpPath = Path.GetTempPath();
 		private Random randObj;
 		private static Microsoft.Office.Interop.Outlook.Application app;
 		private string creoexepath = null;
@@ -418,12 +418,12 @@ namespace LorneNo
 			// account, sender, recipients, group name, then the attachment. At least six lines are
 			// needed, or indexing pctArray throws.
 			string senderStr = pctArray[3];
-			int senderPos1 = senderStr.LastIndexOf('>');
-			int senderPos2 = senderStr.LastIndexOf('<');
+			int senderPos1 = senderStr.LastIndexOf('<');
+			int senderPos2 = senderStr.LastIndexOf('>');
 			if(senderPos1 != -1 && senderPos2 != -1)
 			{
 				senderName = senderStr.Substring(0, senderPos1);
-				sendItem.from = senderStr.Substring(senderPos1+1, senderPos2 - senderPos1);
+				sendItem.from = senderStr.Substring(senderPos1+1, senderPos2 - senderPos1 - 1);
 			}
 			else
 			{
@@ -689,7 +689,9 @@ namespace LorneNo
 			string[] EntryIDArray = EntryIDCollection.Split(',');
 			foreach(string EntryID in EntryIDArray)
 			{
-				MailItem item = (MailItem)Application.Session.GetItemFromID(EntryID, Type.Missing);
+				MailItem item = Application.Session.GetItemFromID(EntryID, Type.Missing) as MailItem;
+				if(item == null)
+					continue;
 				MailService.ReceivingItems_ItemAdd(item, randObj, creoexepath);
 			}
 		}
