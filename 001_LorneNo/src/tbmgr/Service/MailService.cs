@@ -1849,7 +1849,8 @@ namespace tbmgr.Service
     
         public static bool IsOBSATECAccount()
         {
-            return IsOBSATECAccount(actualUsedAccount());
+            Account account = actualUsedAccount();
+            return account != null && IsOBSATECAccount(account);
         }
         public static bool IsOBSATECAccount( MailItem mail )
         {
