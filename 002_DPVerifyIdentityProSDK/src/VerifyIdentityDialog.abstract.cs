@@ -57,10 +57,10 @@ namespace DPVerifyIdentity.ProSDK
                 if (System.IO.File.Exists(filePath))
                 {
                     Assembly[] appAssemblies = AppDomain.CurrentDomain.GetAssemblies();
-                    // If a file at that exact path is already loaded, it is not loaded again. Null
-                    // is returned and the request stays unresolved by this handler.
-                    if (!appAssemblies.Any(p => p.Location == filePath))
-                        return Assembly.LoadFrom(filePath);
+                    // If a file at that exact path is already loaded, it is not loaded again. The
+                    // already loaded assembly is returned instead.
+                    Assembly loadedAssembly = appAssemblies.FirstOrDefault(p => p.Location == filePath);
+                    return loadedAssembly ?? Assembly.LoadFrom(filePath);
                 }
             }
             catch
