@@ -214,7 +214,7 @@ namespace tbmgr.Common
 
                             if (bIsLocalFile)
                             {
-                                ct.Name = Path.GetFileName(fileContent);
+                                ct.Name = Path.GetFullPath(fileContent);
                             }
                             else
                             {
@@ -266,6 +266,10 @@ namespace tbmgr.Common
             catch (Exception ex)
             {
                 TcDebug.WriteLine("SendEmailSMTPviaProxyServer bw_DoWork failed: " + ex.Message);
+                if (!_appHelper.mailSent)
+                {
+                    callback(1);
+                }
                 throw new TBMException(TBMgrError.TBGUI_SMTP_SEND_EMAIL_FAILED, _appHelper.ProductName);
             }
 
