@@ -1283,9 +1283,9 @@ namespace tbmgr.Common
                     }
                     else if (tb.InvitationStatus == MemberStatus.Accepted)
                     {
-                        // This condition is the reverse of the one in RefreshTBRepositoryList.
-                        // Here a Poor severity is kept and any other value becomes Medium.
-                        if (tb.NotificationSeverity != NotificationRepository.SecurityLevel.Poor)
+                        // Same rule as in RefreshTBRepositoryList: Poor is raised to Medium and
+                        // any other severity is kept.
+                        if (tb.NotificationSeverity == NotificationRepository.SecurityLevel.Poor)
                         {
                             tb.NotificationSeverity = NotificationRepository.SecurityLevel.Medium;
                         }
@@ -1869,9 +1869,13 @@ namespace tbmgr.Common
                     }
                 }
 
-                // Runs on both success and a non-thrown failure. It closes the delete dialog and
-                // reloads the details page. After a successful removal the details page shows the
-                // new group held in _tb.
+                // A failure is reported through the handler below and leaves the dialog open. On
+                // success this closes the delete dialog and reloads the details page. After a
+                // successful removal the details page shows the new group held in _tb.
+                if (error != TBMgrError.TBGUI_SUCCESS)
+                {
+                    throw new TBMException(error, _appHelper.ProductName);
+                }
                 DeleteMemberCancel();
             }
             catch (TBMException ex)
