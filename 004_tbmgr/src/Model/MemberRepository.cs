@@ -58,9 +58,9 @@ namespace tbmgr.Model
                     this._name = member.alias;
                 }
 
-                // Only the first channel's address is used. A null channels array is not checked
-                // here, unlike the repository-wrapper constructor.
-                if (member.channels.Length > 0)
+                // Only the first channel's address is used. A null channels array leaves the
+                // address empty, as in the repository-wrapper constructor.
+                if (member.channels != null && member.channels.Length > 0)
                 {
                     this._emailAddress = member.channels[0].address;
                 }
@@ -423,7 +423,7 @@ namespace tbmgr.Model
                 {
                     // This is an ordinal, case-sensitive comparison, so addresses that differ only
                     // in letter case do not match.
-                    if (this.EmailAddress.Equals(email))
+                    if (string.Equals(this.EmailAddress, email))
                     {
                         match = true;
                     }
