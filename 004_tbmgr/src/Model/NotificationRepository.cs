@@ -102,6 +102,7 @@ namespace tbmgr.Model
             this.Explanation = message;
             this.TBID = tbId;
             this.Email = email;
+            this.Type = type;
             // Most error types and InvitationReceived map to Poor. NormalError, AcceptanceReceived
             // and VerificationReceived map to Medium. ConfirmationReceived and unknown types map
             // to None.
