@@ -546,10 +546,13 @@ namespace tbmgr.Service
                             WindowStyle = ProcessWindowStyle.Maximized
                         }
                     };
-                    process.Start();
+                    if (_dpcsPath != null)
+                    {
+                        process.Start();
 
-                    // wait for three seconds to made sure window is there
-                    Thread.Sleep(3000);
+                        // wait for three seconds to made sure window is there
+                        Thread.Sleep(3000);
+                    }
                 }
                 else
                 {
