@@ -88,9 +88,8 @@ namespace tbmgr.Service
             SetHPSupportFrameworkInstalledFlag();
             _appVersion = _appHelper.LocalizationService.GetString("SettingUC_About_Version");
             // Keeps the version text from the first '8' onward, e.g. "Version 8.2.1" becomes
-            // "8.2.1". If the text holds no '8', IndexOf returns -1 and Substring throws
-            // ArgumentOutOfRangeException.
-            int charLocation = _appVersion.IndexOf('8');
+            // "8.2.1". If the text holds no '8', the whole text is kept.
+            int charLocation = Math.Max(_appVersion.IndexOf('8'), 0);
             int charRightLength = _appVersion.Length - charLocation;
             string sRight = _appVersion.Substring(charLocation, charRightLength);
             _appVersion = sRight;
