@@ -361,9 +361,8 @@ namespace tbmgr.Service
             {
                 switch (clientname)
                 {
-                    // Yahoo always repeats the verifier exchange, even when the cached token was
-                    // accepted. It uses the request token, request secret and verifier stored with
-                    // that token.
+                    // Yahoo runs the verifier exchange only when no access token is cached; a
+                    // cached access token is used to sign the contacts request directly.
                     case ClientTypes.Yahoo:
                         {
                         string connectionURL;
@@ -694,35 +693,49 @@ namespace tbmgr.Service
             try
             {
                 NameValueCollection qscoll = null;
-                using (WebResponse response1 = connection1.GetResponse())
+                bool cached = _accesstoken != "";
+                if (cached)
                 {
-                    using (StreamReader streamread1 = new StreamReader(response1.GetResponseStream()))
+                    qscoll = new NameValueCollection();
+                    qscoll["oauth_token"] = _accesstoken;
+                    qscoll["oauth_token_secret"] = _accesssecret;
+                    qscoll["xoauth_yahoo_guid"] = _yahooguid;
+                }
+                else
+                {
+                    using (WebResponse response1 = connection1.GetResponse())
                     {
-                        qscoll = HttpUtility.ParseQueryString(streamread1.ReadToEnd());
+                        using (StreamReader streamread1 = new StreamReader(response1.GetResponseStream()))
+                        {
+                            qscoll = HttpUtility.ParseQueryString(streamread1.ReadToEnd());
+                        }
                     }
                 }
 
                 // Without oauth_token in the reply, all three outputs stay empty. Request token,
-                // request secret and GUID are persisted here as well, which a later cached run
-                // needs to repeat this exchange.
+                // request secret and GUID are persisted here as well; a later cached run signs
+                // with the stored access token without repeating this exchange.
                 if (qscoll["oauth_token"] != null)
                 {
                     _accesstoken = qscoll["oauth_token"];
                     _accesssecret = qscoll["oauth_token_secret"];
                     _yahooguid = qscoll["xoauth_yahoo_guid"];
-                    _timestamp = (long)(DateTime.Now.Subtract(new DateTime(1970, 1, 1)).TotalSeconds);
-                    outOauthToken.UserEmail = _useraccount;
-                    outOauthToken.RequestToken = _requesttoken;
-                    outOauthToken.RequestSecret = _requestsecret;
-                    outOauthToken.AccessToken = _accesstoken;
-                    outOauthToken.AccessSecret = _accesssecret;
-                    outOauthToken.Guid = _yahooguid;
-                    outOauthToken.AuthorizationCode = _authorizationcode;
-                    outOauthToken.Timestamp = _timestamp;
-
-                    if (_appHelper != null && _appHelper.TBProxy != null)
+                    if (!cached)
                     {
-                        _appHelper.TBProxy.SetOAuthToken(outOauthToken);
+                        _timestamp = (long)(DateTime.Now.Subtract(new DateTime(1970, 1, 1)).TotalSeconds);
+                        outOauthToken.UserEmail = _useraccount;
+                        outOauthToken.RequestToken = _requesttoken;
+                        outOauthToken.RequestSecret = _requestsecret;
+                        outOauthToken.AccessToken = _accesstoken;
+                        outOauthToken.AccessSecret = _accesssecret;
+                        outOauthToken.Guid = _yahooguid;
+                        outOauthToken.AuthorizationCode = _authorizationcode;
+                        outOauthToken.Timestamp = _timestamp;
+
+                        if (_appHelper != null && _appHelper.TBProxy != null)
+                        {
+                            _appHelper.TBProxy.SetOAuthToken(outOauthToken);
+                        }
                     }
  
                     // Construct Signature from here.
@@ -804,8 +817,11 @@ namespace tbmgr.Service
                 {
                     contactname = contactname.Substring(contactname.IndexOf(">") + 1, contactname.IndexOf("</title>") - contactname.IndexOf(">") - 1);
                 }
-                contactemail = firstcuts[i].Substring(firstcuts[i].IndexOf("address='") + 9, firstcuts[i].Length - firstcuts[i].IndexOf("address='") - 9);
-                contactemail = contactemail.Substring(0, contactemail.IndexOf("'"));
+                if (firstcuts[i].IndexOf("address='") != -1)
+                {
+                    contactemail = firstcuts[i].Substring(firstcuts[i].IndexOf("address='") + 9, firstcuts[i].Length - firstcuts[i].IndexOf("address='") - 9);
+                    contactemail = contactemail.Substring(0, contactemail.IndexOf("'"));
+                }
                 if (contactname.Trim() == "")
                 { 
                     contactname = contactemail.Split('@')[0];
@@ -933,6 +949,10 @@ namespace tbmgr.Service
                                 getcontacts();
                             }
                         }
+                        catch (TBMException te)
+                        {
+                            _appHelper.MesgBox.Show(te.ErrorMesg);
+                        }
                         catch
                         {
                             // Reached whenever the code element is absent. The ygmasignout click
@@ -972,6 +992,10 @@ namespace tbmgr.Service
                                 Dispatcher.CurrentDispatcher.BeginInvoke(ax);
                                 getcontacts();
                             }
+                        }
+                        catch (TBMException te)
+                        {
+                            _appHelper.MesgBox.Show(te.ErrorMesg);
                         }
                         catch
                         {
