@@ -169,13 +169,13 @@ namespace tbmgr.Service
         [FieldOffset(0)]
         public int type;
 
-        [FieldOffset(4)]
+        [FieldOffset(8)]
         public MOUSEINPUT mi;
 
-        [FieldOffset(4)]
+        [FieldOffset(8)]
         public KEYBDINPUT ki;
 
-        [FieldOffset(4)]
+        [FieldOffset(8)]
         public HARDWAREINPUT hi;
     }
 
