@@ -1914,6 +1914,28 @@ namespace tbmgr.Service
                                 }
                             }
                         }
+                        if (!isContactExisted)
+                        {
+                            uiUserContact contact = null;
+
+                            enContactChannelType emailAccChType = enContactChannelType.ECCH_EMAIL;
+                            if (member.IsDistributionGroup)
+                            {
+                                emailAccChType = enContactChannelType.ECCH_X509;
+                            }
+                            else if (member.EmailAddress.StartsWith("/o=") || member.EmailAddress.StartsWith("/O="))
+                            {
+                                emailAccChType = enContactChannelType.ECCH_NET;
+                            }
+
+                            err = _proxy.CreateContact(member.Name, member.EmailAddress, emailAccChType, ref contact);
+                            error = (TBMgrError)err;
+                            if (err < 0)
+                            {
+                                throw new TBMException(TBMgrError.TBGUI_ADD_MEMBER_FAILED, _appHelper.ProductName);
+                            }
+                            contactList[pos++] = contact;
+                        }
                     }
                 }
                 else
