@@ -40,7 +40,15 @@ namespace tbmgr.Service
             {
                 while (keepListeningForWinAuthToClose)
                 {
-                    _WinAuthWaitHandle.WaitOne();
+                    try
+                    {
+                        _WinAuthWaitHandle.WaitOne();
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                        // The window closed the handle before this wait began
+                        break;
+                    }
 
                     // The callback is queued without blocking, and the loop goes straight back to
                     // waiting.
