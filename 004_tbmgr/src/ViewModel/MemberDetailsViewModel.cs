@@ -581,8 +581,12 @@ namespace tbmgr.ViewModel
                     if (!isExistTB)
                     {
                         // TBsList is only created in OnLoadVM when its first query returned a
-                        // list. If it was never created and this query returns a list, this Add
-                        // has nothing to add to.
+                        // list. If it was never created, it is created here with the same sort.
+                        if (TBsList == null)
+                        {
+                            TBsList = new ObservableCollection<TBRepository>();
+                            CollectionViewSource.GetDefaultView(TBsList).SortDescriptions.Add(new SortDescription("Name", ListSortDirection.Ascending));
+                        }
                         TBsList.Add(allTBList[i]);
                     }
                 }
