@@ -820,7 +820,7 @@ namespace tbmgr.ViewModel
                     // between the contact window that can import online contacts and the plain
                     // member window.
                     string[] loginemails = loginEmailAddress.Split('@');
-                    if (loginemails[1] != null)
+                    if (loginemails.Length > 1 && loginemails[1] != null)
                     {
                         loginDomain = loginemails[1].ToLower();
                     }
