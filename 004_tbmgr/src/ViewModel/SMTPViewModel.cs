@@ -366,7 +366,9 @@ namespace tbmgr.ViewModel
 
         private void Info()
         {
-            string domain = _emailAddress.Split('@')[1].Trim();
+            string[] parts = _emailAddress.Split('@');
+            if (parts.Length < 2) { return; }
+            string domain = parts[1].Trim();
             // The domain part of the address is URL-encoded into a web search query about SMTP
             // setup for that domain.
             string url = "https://www.google.ca/search?q=setting+up+SMTP+for+" + HttpUtility.UrlEncode(domain);
