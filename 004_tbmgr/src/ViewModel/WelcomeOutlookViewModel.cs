@@ -324,8 +324,8 @@ namespace tbmgr.ViewModel {
 
         #region Validate
         /// <summary>
-        /// Trims both fields in place, so the trimmed values are what Next saves. Neither field may
-        /// be null when this runs, or Trim throws.
+        /// Trims both fields in place, so the trimmed values are what Next saves. A null field is
+        /// treated as empty.
         /// </summary>
         private bool Validate() {
 
@@ -334,8 +334,8 @@ namespace tbmgr.ViewModel {
             // Verify email address has proper format eg. has @ and .
             bool isValid = true;
 
-            _name = _name.Trim();
-            _emailAddress = _emailAddress.Trim();
+            _name = (_name ?? String.Empty).Trim();
+            _emailAddress = (_emailAddress ?? String.Empty).Trim();
 
             // The name is checked only when the no-mail-client entry is not selected, so that
             // choice passes with any name.
