@@ -1377,9 +1377,12 @@ namespace tbmgr
             if (WindowsAuthenticate != null)
             {
                 TBProxy.GetAuthenticationSetting(out authenOn);
-                // The prompt is shown even when the setting is off; callers only block when
+                // The prompt is shown only when the setting is on; callers only block when
                 // authenOn is 1 and this fails.
-                isSuccess = WindowsAuthenticate.ShowButDoNotClose();
+                if (authenOn == 1)
+                {
+                    isSuccess = WindowsAuthenticate.ShowButDoNotClose();
+                }
             }
             return isSuccess;
         }
