@@ -33,7 +33,14 @@ namespace tbmgr.Service
                     {
                         // AutoReset releases one wait per Set, so each signal from another process
                         // runs resumeExecute once.
-                        _individualMsgBoxWaitHandle.WaitOne();
+                        try
+                        {
+                            _individualMsgBoxWaitHandle.WaitOne();
+                        }
+                        catch (ObjectDisposedException)
+                        {
+                            break;
+                        }
                         // BeginInvoke queues the resume on the window's UI thread instead of
                         // running it on this background thread.
                         this.Dispatcher.BeginInvoke(resumeExecute);
