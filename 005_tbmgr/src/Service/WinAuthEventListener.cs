@@ -29,7 +29,14 @@ namespace tbmgr.Service
                     {
                         // Blocks until another process signals the sign-in event; each signal
                         // resumes the host once.
-                        _WinAuthWaitHandle.WaitOne();
+                        try
+                        {
+                            _WinAuthWaitHandle.WaitOne();
+                        }
+                        catch (ObjectDisposedException)
+                        {
+                            break;
+                        }
                         this.Dispatcher.BeginInvoke(resumeExecute);
                     }
                 }
