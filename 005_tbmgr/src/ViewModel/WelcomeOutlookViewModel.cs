@@ -176,9 +176,9 @@ namespace tbmgr.ViewModel
                 Name = myList[0].Name;
             }
 
-            // This sets the field rather than the property, so bound views see no EmailList change
-            // notification from this call.
-            _emailList = new ObservableCollection<OutlookAccount>(myList);
+            // This sets the property, so bound views see the EmailList change notification from
+            // this call.
+            EmailList = new ObservableCollection<OutlookAccount>(myList);
         }
 
         public override void OnLoadVM(object o)
@@ -345,14 +345,14 @@ namespace tbmgr.ViewModel
         }
 
         /// <summary>
-        /// Both fields must be non-null because Trim is called on each. The trimmed values replace
-        /// the fields, so whatever is saved afterwards is trimmed.
+        /// A null name is treated as empty; the email must be non-null because Trim is called on
+        /// it. The trimmed values replace the fields, so whatever is saved afterwards is trimmed.
         /// </summary>
         private bool Validate()
         {
             bool ret = true;
 
-            _name = _name.Trim();
+            _name = (_name ?? "").Trim();
             _emailAddress = _emailAddress.Trim();
             // With the "not use" entry selected, both the name check and the email format check
             // are skipped, so that choice always validates.
@@ -374,7 +374,7 @@ namespace tbmgr.ViewModel
 
         private bool IsValidEmail(string email)
         {
-            return System.Text.RegularExpressions.Regex.IsMatch(email, "^([a-zA-Z0-9_\\-\\.]+)@((\\[[0-9]{1,3}\\.[0-9]{1,3}\\.[0-9]{1,3}\\.)|(([a-zA-Z0-9\\-]+\\.)+))([a-zA-Z]{2,4}|[0-9]{1,3})(\\]?)$");
+            return System.Text.RegularExpressions.Regex.IsMatch(email, "^([a-zA-Z0-9_\\-\\.]+)@((\\[[0-9]{1,3}\\.[0-9]{1,3}\\.[0-9]{1,3}\\.)|(([a-zA-Z0-9\\-]+\\.)+))([a-zA-Z]{2,}|[0-9]{1,3})(\\]?)$");
         }
 
         private bool IsValidName(string name)
