@@ -179,8 +179,8 @@ namespace tbmgr.ViewModel
         {
             bool ret = true;
 
-            _name = _name.Trim();
-            _emailAddress = _emailAddress.Trim();
+            _name = (_name ?? String.Empty).Trim();
+            _emailAddress = (_emailAddress ?? String.Empty).Trim();
             if (_name == "" || !IsValidName(_name))
             {
                 ret = false;
@@ -199,7 +199,7 @@ namespace tbmgr.ViewModel
 
         private bool IsValidEmail(string email)
         {
-            return System.Text.RegularExpressions.Regex.IsMatch(email, "^[a-zA-Z0-9_\\-](([a-zA-Z0-9_\\-]+).([a-zA-Z0-9_\\-]+))+@((\\[[0-9]{1,3}\\.[0-9]{1,3}\\.[0-9]{1,3}\\.)|(([a-zA-Z0-9\\-]+\\.)+))([a-zA-Z]{2,4}|[0-9]{1,3})(\\]?)$");
+            return System.Text.RegularExpressions.Regex.IsMatch(email, "^[a-zA-Z0-9_+\\-]+(\\.[a-zA-Z0-9_+\\-]+)*@((\\[[0-9]{1,3}\\.[0-9]{1,3}\\.[0-9]{1,3}\\.)|(([a-zA-Z0-9\\-]+\\.)+))([a-zA-Z]{2,}|[0-9]{1,3})(\\]?)$");
         }
         private bool IsValidName(string name)
         {
