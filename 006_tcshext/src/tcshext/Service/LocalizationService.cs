@@ -9,7 +9,7 @@ namespace tcshext.Service
 {
     /// <summary>
     /// Looks strings up in the culture-specific resource set first. It turns to a fallback set when
-    /// that lookup throws or yields only whitespace.
+    /// that lookup throws or yields null or only whitespace.
     /// </summary>
     public class LocalizationService
     {
@@ -96,9 +96,8 @@ namespace tcshext.Service
                 {
                     loc = loc.Replace( "[HPTC]", _rm.GetString( "HPTC" ) );
                 }
-                // Only an empty or whitespace result moves to the fallback set. A null result is
-                // not replaced at this step.
-                if(loc != null && loc.Trim() == string.Empty)
+                // A null, empty or whitespace result moves to the fallback set.
+                if(loc == null || loc.Trim() == string.Empty)
                 {
                     loc = _rmFallBack.GetString( strID );
                     if(loc != null && loc.IndexOf( "[TB]" ) >= 0)
