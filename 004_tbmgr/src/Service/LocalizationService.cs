@@ -57,9 +57,8 @@ namespace tbmgr.Service
 
         /// <summary>
         /// Resolves a string and replaces the markers [TB], [TBM], [TBS] and [HPTC] with the texts
-        /// stored under TB, TBM, TBS and HPTC in the same resource set. A missing key gives null
-        /// from _rm and is not looked up in the fallback. The exception is Arabic or Hebrew, where
-        /// the Replace on null throws and the catch block reads the fallback.
+        /// stored under TB, TBM, TBS and HPTC in the same resource set. A missing key is looked up
+        /// in the fallback.
         /// </summary>
         public string GetString(string strID)
         {
@@ -82,9 +81,9 @@ namespace tbmgr.Service
                 {
                     str = str.Replace("[HPTC]", _rm.GetString("HPTC"));
                 }
-                // Text that is empty or only whitespace counts as missing and is taken from the
+                // A missing text, or one that is empty or only whitespace, is taken from the
                 // default set, with its markers resolved there.
-                if (str != null && str.Trim() == string.Empty)
+                if (str == null || str.Trim() == string.Empty)
                 {
                     str = _rmFallBack.GetString(strID);
                     if (str != null && str.IndexOf("[TB]") >= 0)
@@ -193,7 +192,7 @@ namespace tbmgr.Service
             string res;
             // Any failure here, including an InvalidCastException when the resource is not a
             // string, retries the lookup in the default set. A failure there propagates.
-            try { res = (string)_rm.GetObject(emailTemplate); } 
+            try { res = (string)_rm.GetObject(emailTemplate) ?? (string)_rmFallBack.GetObject(emailTemplate); } 
             catch (Exception ex) { res = (string)_rmFallBack.GetObject(emailTemplate); }
             
             return res;

@@ -195,11 +195,11 @@ namespace tcshext.Service
                     break;
             }
 
-            // Templates are read as string objects. Only an exception switches to the fallback
-            // set; a template missing from the primary set returns null.
+            // Templates are read as string objects. An exception, or a template missing from the
+            // primary set, switches to the fallback set.
             try
             {
-                return (string)_rm.GetObject( resName );
+                return (string)_rm.GetObject( resName ) ?? (string)_rmFallBack.GetObject( resName );
             }
             catch(Exception)
             {
