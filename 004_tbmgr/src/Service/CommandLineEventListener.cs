@@ -30,7 +30,15 @@ namespace tbmgr.Service
             {
                 while (keepListeningForCommandLine)
                 {
-                    _CommandLineWaitHandle.WaitOne();
+                    try
+                    {
+                        _CommandLineWaitHandle.WaitOne();
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                        // The window closed the handle before this wait began
+                        break;
+                    }
 
                     if (keepListeningForCommandLine)
                     {

@@ -30,7 +30,15 @@ namespace tbmgr.Service
             {
                 while (keepListeningForFolderRefresh)
                 {
-                    _FolderRefreshWaitHandle.WaitOne();
+                    try
+                    {
+                        _FolderRefreshWaitHandle.WaitOne();
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                        // The window closed the handle before this wait began
+                        break;
+                    }
 
                     if (keepListeningForFolderRefresh)
                     {

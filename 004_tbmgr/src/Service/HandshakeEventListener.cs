@@ -30,7 +30,15 @@ namespace tbmgr.Service
             {
                 while (keepListeningForHandshake)
                 {
-                    _HandshakeWaitHandle.WaitOne();
+                    try
+                    {
+                        _HandshakeWaitHandle.WaitOne();
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                        // The window closed the handle before this wait began
+                        break;
+                    }
 
                     if (keepListeningForHandshake)
                     {

@@ -40,7 +40,15 @@ namespace tbmgr.Service
             {
                 while (keepListeningForIndividualMsgBoxToClose)
                 {
-                    _individualMsgBoxWaitHandle.WaitOne();
+                    try
+                    {
+                        _individualMsgBoxWaitHandle.WaitOne();
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                        // The window closed the handle before this wait began
+                        break;
+                    }
 
                     // BeginInvoke queues the callback without blocking this loop.
                     this.Dispatcher.BeginInvoke(resumeExecute);
