@@ -246,7 +246,7 @@ namespace tbmgr.ViewModel
 
                     #region Check for Format
 
-                    Regex domainregex = new Regex(@"^((\[[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([a-zA-Z0-9\-]+\.)+))([a-zA-Z]{2,4}|[0-9]{1,3})(\]?)$");
+                    Regex domainregex = new Regex(@"^((\[[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([a-zA-Z0-9\-]+\.)+))([a-zA-Z]{2,}|[0-9]{1,3})(\]?)$");
                     if (domainregex.IsMatch(MailServer) == true)
                     {
                         // Requires a positive integer with no leading zero: 0 and negative values

@@ -356,7 +356,7 @@ namespace tbmgr.ViewModel {
             return Regex.IsMatch(email,
                @"^([a-zA-Z0-9_\-\.]+)@((\[[0-9]{1,3}" +
                @"\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([a-zA-Z0-9\-]+\" +
-               @".)+))([a-zA-Z]{2,4}|[0-9]{1,3})(\]?)$");
+               @".)+))([a-zA-Z]{2,}|[0-9]{1,3})(\]?)$");
         }
 
         // Verify that name follow the correct format: 
