@@ -172,7 +172,7 @@ namespace tbmgr.ViewModel {
                 Name = l[0].Name;
             }
 
-            _emailList = new ObservableCollection<OutlookAccount>(l);
+            EmailList = new ObservableCollection<OutlookAccount>(l);
 
         }
 
