@@ -188,8 +188,8 @@ namespace tbmgr.ViewModel
 
         #region Validate
         /// <summary>
-        /// Trims both fields in place, so neither may be null. Every failure gives the caller the
-        /// same invalid name or e-mail message.
+        /// Trims both fields in place; a null field is treated as empty. Every failure gives the
+        /// caller the same invalid name or e-mail message.
         /// </summary>
         private bool Validate()
         {
@@ -198,8 +198,8 @@ namespace tbmgr.ViewModel
             // Verify email address has proper format eg. has @ and .
             bool isValid = true;
 
-            _name = _name.Trim();
-            _emailAddress = _emailAddress.Trim();
+            _name = (_name ?? String.Empty).Trim();
+            _emailAddress = (_emailAddress ?? String.Empty).Trim();
             if (_name == "" || !IsValidName(_name))
             {
                 isValid = false;
