@@ -101,9 +101,9 @@ namespace tbmgr
             // A second copy ends before the usage service exists.
             if (_appHelper != null)
             {
-                if (_appHelper.HPSausageService != null)
+                if (_appHelper.HPUsageTrackingService != null)
                 {
-                    _appHelper.HPSausageService.SendUsageReport();
+                    _appHelper.HPUsageTrackingService.SendUsageReport();
                 }
                 _appHelper.TBProxy.Dispose();
             }

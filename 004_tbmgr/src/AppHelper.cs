@@ -122,7 +122,7 @@ namespace tbmgr
         private OAuthContactService _OAuthContactService;
         private HelpService _HelpService;
         private DPWinAuth _DpWinAuth;
-        private HPUsageTrackingService _HPSausageTrackingService;
+        private HPUsageTrackingService _HPUsageTrackingService;
         private WinAuthService _WinAuthService;
         private VMService _VMService;
         #endregion ATTRIBUTES_Service
@@ -314,8 +314,8 @@ namespace tbmgr
             _OutlookService = OutlookService.Instance;
             _OAuthContactService = OAuthContactService.Instance;
             _OAuthContactService.Init(this);
-            _HPSausageTrackingService = HPUsageTrackingService.Instance;
-            _HPSausageTrackingService.Init(this);
+            _HPUsageTrackingService = HPUsageTrackingService.Instance;
+            _HPUsageTrackingService.Init(this);
 
             /////////////////////////////////////////////////////
 
@@ -329,9 +329,9 @@ namespace tbmgr
 
             /////////////////////////////////////HP SAUSAGE
 
-            if (HPSausageService != null)
+            if (HPUsageTrackingService != null)
             {
-                this.HPSausageService.LogUsage(enDAttrinbuteAppUsageType.D_1, this.HPSausageService.enD_1_SUCCESS.ToString());
+                this.HPUsageTrackingService.LogUsage(enDAttrinbuteAppUsageType.D_1, this.HPUsageTrackingService.enD_1_SUCCESS.ToString());
             }
             ///
 
@@ -411,11 +411,11 @@ namespace tbmgr
             }
         }
 
-        public HPUsageTrackingService HPSausageService
+        public HPUsageTrackingService HPUsageTrackingService
         {
             get
             {
-            return _HPSausageTrackingService;
+            return _HPUsageTrackingService;
             }
         }
 

@@ -75,7 +75,7 @@ namespace tbmgr
         private int _Authentimeout;
         private string _installPath;
         private string _ourUglyUILocation;
-        private HPUsageTrackingService _HPSausageTrackingService;
+        private HPUsageTrackingService _HPUsageTrackingService;
         private bool _bailOutNow;
         private bool _mailSent;
         private bool _firstTimeRun;
@@ -180,17 +180,17 @@ namespace tbmgr
             _OAuthContactService = OAuthContactService.Instance;
             _OAuthContactService.Init(this);
 
-            _HPSausageTrackingService = HPUsageTrackingService.Instance;
-            _HPSausageTrackingService.Init(this);
+            _HPUsageTrackingService = HPUsageTrackingService.Instance;
+            _HPUsageTrackingService.Init(this);
 
             _BackwardList = new Stack<ViewModelBase>();
             _ForwardList = new Stack<ViewModelBase>();
 
             _isFirstInstanceJustOpened = true;
 
-            if (HPSausageService != null)
+            if (HPUsageTrackingService != null)
             {
-                HPSausageService.LogUsage(enDAttrinbuteAppUsageType.D_2, HPSausageService.enD_2_SUCCESS.ToString());
+                HPUsageTrackingService.LogUsage(enDAttrinbuteAppUsageType.D_2, HPUsageTrackingService.enD_2_SUCCESS.ToString());
             }
 
             StartUpWindowsAuthentication();
@@ -286,11 +286,11 @@ namespace tbmgr
                 return _TBEventService;
             }
         }
-        public HPUsageTrackingService HPSausageService
+        public HPUsageTrackingService HPUsageTrackingService
         {
             get
             {
-                return _HPSausageTrackingService;
+                return _HPUsageTrackingService;
             }
         }
 

@@ -478,7 +478,7 @@ namespace tbmgr.Common
                 _isShowUsageTracking = Visibility.Collapsed;
                 // Shown only in the stand-alone product, and only when the support framework is
                 // installed. The getter ignores any value that was set.
-                if (_appHelper.HPSausageService.SupportFrameworkInstalled && _appHelper.TBProductType == AppHelper.ProductType.I_AM_STAND_ALONE)
+                if (_appHelper.HPUsageTrackingService.SupportFrameworkInstalled && _appHelper.TBProductType == AppHelper.ProductType.I_AM_STAND_ALONE)
                 {
                     _isShowUsageTracking = Visibility.Visible;
                 }

@@ -20,7 +20,7 @@ namespace tbmgr.Service
         private string _appVersion;
         private string _appProductName;
         private string _CIPStatus;
-        private bool _isTBMHPSausageTrackEnabled;
+        private bool _isTBMHPUsageTrackEnabled;
         public bool SupportFrameworkInstalled
         {
             get
@@ -33,15 +33,15 @@ namespace tbmgr.Service
             }
         }
 
-        public bool IsTBMHPSausageTrackEnabled
+        public bool IsTBMHPUsageTrackEnabled
         {
             get
             {
-                return _isTBMHPSausageTrackEnabled;
+                return _isTBMHPUsageTrackEnabled;
             }
             set
             {
-                _isTBMHPSausageTrackEnabled = value;
+                _isTBMHPUsageTrackEnabled = value;
             }
         }
         /// <summary>
@@ -97,7 +97,7 @@ namespace tbmgr.Service
             if (_report != null)
             {
                 _report.Init(_appProductName, _appVersion);
-                // Reads the CIP value, which sets IsTBMHPSausageTrackEnabled. Until this runs,
+                // Reads the CIP value, which sets IsTBMHPUsageTrackEnabled. Until this runs,
                 // tracking stays disabled.
                 CheckUsageTrackingState();
             }
@@ -223,7 +223,7 @@ namespace tbmgr.Service
             try
             {
                 // While tracking is disabled, nothing is sent and _status is left unchanged.
-                if (IsTBMHPSausageTrackEnabled)
+                if (IsTBMHPUsageTrackEnabled)
                 {
                     if (SupportFrameworkInstalled)
                     {
@@ -246,7 +246,7 @@ namespace tbmgr.Service
         {
             try
             {
-                if (IsTBMHPSausageTrackEnabled)
+                if (IsTBMHPUsageTrackEnabled)
                 {
                     if (SupportFrameworkInstalled)
                     {
@@ -280,24 +280,24 @@ namespace tbmgr.Service
                     case 0:
                         {
                             _CIPStatus = _appHelper.LocalizationService.GetString("HPUsageTrackingService_Msg_CIPStatus0");
-                            IsTBMHPSausageTrackEnabled = false;
+                            IsTBMHPUsageTrackEnabled = false;
                             break;
                         }
                     case 1:
                         {
                             _CIPStatus = _appHelper.LocalizationService.GetString("HPUsageTrackingService_Msg_CIPStatus1");
-                            IsTBMHPSausageTrackEnabled = true;
+                            IsTBMHPUsageTrackEnabled = true;
                             break;
                         }
                     case 2:
                         {
                             _CIPStatus = _appHelper.LocalizationService.GetString("HPUsageTrackingService_Msg_CIPStatus2");
-                            IsTBMHPSausageTrackEnabled = false;
+                            IsTBMHPUsageTrackEnabled = false;
                             break;
                         }
                     default:
                         {
-                            IsTBMHPSausageTrackEnabled = false;
+                            IsTBMHPUsageTrackEnabled = false;
                             _status = _appHelper.LocalizationService.GetString("HPUsageTrackingService_Msg_CIPStatusDefault");
                             break;
                         }
@@ -329,13 +329,13 @@ namespace tbmgr.Service
                     case 0:
                         {
                             _report.setCIP(0);
-                            IsTBMHPSausageTrackEnabled = false;
+                            IsTBMHPUsageTrackEnabled = false;
                             break;
                         }
                     case 1:
                         {
                             _report.setCIP(1);
-                            IsTBMHPSausageTrackEnabled = true;
+                            IsTBMHPUsageTrackEnabled = true;
                             break;
                         }
                     default:

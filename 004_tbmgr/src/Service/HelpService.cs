@@ -139,14 +139,14 @@ namespace tbmgr.Service
                 // With no owner window, the help window is pinned topmost so it stays above the
                 // application.
                 WinIdle.PutWinTopMost(new IntPtr(_helpWindowHandle));
-                if (null != _appHelper && null != _appHelper.HPSausageService)
-                    _appHelper.HPSausageService.LogUsage(enDAttrinbuteAppUsageType.D_7, _appHelper.HPSausageService.enD_7_SUCCESS.ToString());
+                if (null != _appHelper && null != _appHelper.HPUsageTrackingService)
+                    _appHelper.HPUsageTrackingService.LogUsage(enDAttrinbuteAppUsageType.D_7, _appHelper.HPUsageTrackingService.enD_7_SUCCESS.ToString());
                 return true;
             }
             else
             {
-                if (null != _appHelper && null != _appHelper.HPSausageService)
-                    _appHelper.HPSausageService.LogUsage(enDAttrinbuteAppUsageType.D_7, _appHelper.HPSausageService.enD_7_FAILED.ToString());
+                if (null != _appHelper && null != _appHelper.HPUsageTrackingService)
+                    _appHelper.HPUsageTrackingService.LogUsage(enDAttrinbuteAppUsageType.D_7, _appHelper.HPUsageTrackingService.enD_7_FAILED.ToString());
                 return false;
             }
 

@@ -1454,15 +1454,15 @@ namespace tbmgr.Service
             error = (TBMgrError)err;
             if (err < 0)
             {
-                if (_appHelper.HPSausageService != null)
+                if (_appHelper.HPUsageTrackingService != null)
                 {
-                    _appHelper.HPSausageService.LogUsage(enDAttrinbuteAppUsageType.D_3, _appHelper.HPSausageService.enD_3_FAILED.ToString());
+                    _appHelper.HPUsageTrackingService.LogUsage(enDAttrinbuteAppUsageType.D_3, _appHelper.HPUsageTrackingService.enD_3_FAILED.ToString());
                 }
                 throw new TBMException(error, _appHelper.ProductName);
             }
-            if (_appHelper.HPSausageService != null)
+            if (_appHelper.HPUsageTrackingService != null)
             {
-                _appHelper.HPSausageService.LogUsage(enDAttrinbuteAppUsageType.D_3, _appHelper.HPSausageService.enD_2_SUCCESS.ToString());
+                _appHelper.HPUsageTrackingService.LogUsage(enDAttrinbuteAppUsageType.D_3, _appHelper.HPUsageTrackingService.enD_2_SUCCESS.ToString());
             }
             // UserFullNameEmail is updated only on exact success, as name and email joined by
             // "\r". Positive codes skip it.
@@ -1714,7 +1714,7 @@ namespace tbmgr.Service
         {
             TBMgrError error = TBMgrError.TBGUI_SUCCESS;
 
-            bool isSupportAvailable = _appHelper.HPSausageService.SupportFrameworkInstalled;
+            bool isSupportAvailable = _appHelper.HPUsageTrackingService.SupportFrameworkInstalled;
 
             if (isTrackUsage == true && isSupportAvailable == false) //check support framework is installed
             {
@@ -1729,7 +1729,7 @@ namespace tbmgr.Service
                 throw new TBMException(TBMgrError.TBGUI_SET_HPSAUSAGE_TRACKING_FAILED, _appHelper.ProductName);
             }
 
-            _appHelper.HPSausageService.SafesetCIP(IntValIsTrackUsage);
+            _appHelper.HPUsageTrackingService.SafesetCIP(IntValIsTrackUsage);
             return error;
         }
 
@@ -1757,7 +1757,7 @@ namespace tbmgr.Service
             {
                 // Outside the stand-alone product the CIP value wins, and only a CIP of exactly 1
                 // counts as enabled. Example: stored 1 and CIP 2 writes 0 back and returns false.
-                int CIPValue = _appHelper.HPSausageService.SafegetCIP();
+                int CIPValue = _appHelper.HPUsageTrackingService.SafegetCIP();
                 //Invalidate the cached settings if not in sync
                 if (IntValIsTrackUsage != CIPValue)
                 {
@@ -2027,15 +2027,15 @@ namespace tbmgr.Service
                 error = (TBMgrError)err;
                 if (err < 0)
                 {
-                    if (_appHelper.HPSausageService != null)
+                    if (_appHelper.HPUsageTrackingService != null)
                     {
-                        _appHelper.HPSausageService.LogUsage(enDAttrinbuteAppUsageType.D_4, _appHelper.HPSausageService.enD_4_FAILED.ToString());
+                        _appHelper.HPUsageTrackingService.LogUsage(enDAttrinbuteAppUsageType.D_4, _appHelper.HPUsageTrackingService.enD_4_FAILED.ToString());
                     }
                     throw new TBMException(TBMgrError.TBGUI_CREATE_TB_FAILED, _appHelper.ProductName);                
                 }
-                if (_appHelper.HPSausageService != null)
+                if (_appHelper.HPUsageTrackingService != null)
                 {
-                    _appHelper.HPSausageService.LogUsage(enDAttrinbuteAppUsageType.D_4, _appHelper.HPSausageService.enD_4_SUCCESS.ToString());
+                    _appHelper.HPUsageTrackingService.LogUsage(enDAttrinbuteAppUsageType.D_4, _appHelper.HPUsageTrackingService.enD_4_SUCCESS.ToString());
                 }
             }
             else
@@ -2199,15 +2199,15 @@ namespace tbmgr.Service
                     error = (TBMgrError)err;
                     if (err < 0)
                     {
-                        if (_appHelper.HPSausageService != null)
+                        if (_appHelper.HPUsageTrackingService != null)
                         {
-                            _appHelper.HPSausageService.LogUsage(enDAttrinbuteAppUsageType.D_5, _appHelper.HPSausageService.enD_5_FAILED.ToString());
+                            _appHelper.HPUsageTrackingService.LogUsage(enDAttrinbuteAppUsageType.D_5, _appHelper.HPUsageTrackingService.enD_5_FAILED.ToString());
                         }
                         throw new TBMException(TBMgrError.TBGUI_CREATE_INVITE_FAILED, _appHelper.ProductName);
                     }
-                    if (_appHelper.HPSausageService != null)
+                    if (_appHelper.HPUsageTrackingService != null)
                     {
-                        _appHelper.HPSausageService.LogUsage(enDAttrinbuteAppUsageType.D_5, _appHelper.HPSausageService.enD_5_SUCCESS.ToString());
+                        _appHelper.HPUsageTrackingService.LogUsage(enDAttrinbuteAppUsageType.D_5, _appHelper.HPUsageTrackingService.enD_5_SUCCESS.ToString());
                     }
 
                     if (letter != null)
@@ -2550,9 +2550,9 @@ namespace tbmgr.Service
                 error = (TBMgrError)err;
                 if (err < 0)
                 {
-                    if (_appHelper.HPSausageService != null)
+                    if (_appHelper.HPUsageTrackingService != null)
                     {
-                        _appHelper.HPSausageService.LogUsage(enDAttrinbuteAppUsageType.D_5, _appHelper.HPSausageService.enD_5_FAILED.ToString());
+                        _appHelper.HPUsageTrackingService.LogUsage(enDAttrinbuteAppUsageType.D_5, _appHelper.HPUsageTrackingService.enD_5_FAILED.ToString());
                     }
                     // Failure is logged under the same D_5 counter as invitations and reported as
                     // TBGUI_CREATE_INVITE_FAILED.
@@ -2560,9 +2560,9 @@ namespace tbmgr.Service
                 }
 
                 newTBRepository = new TBRepository(newTBDB);
-                if (_appHelper.HPSausageService != null)
+                if (_appHelper.HPUsageTrackingService != null)
                 {
-                    _appHelper.HPSausageService.LogUsage(enDAttrinbuteAppUsageType.D_5, _appHelper.HPSausageService.enD_5_SUCCESS.ToString());
+                    _appHelper.HPUsageTrackingService.LogUsage(enDAttrinbuteAppUsageType.D_5, _appHelper.HPUsageTrackingService.enD_5_SUCCESS.ToString());
                 }
 
                 // Success is always reported as TBGUI_SUCCESS, dropping any positive backend code.
@@ -3084,15 +3084,15 @@ namespace tbmgr.Service
 
             int err = _proxy.ConfirmInvitationWasSent(invitationId, IsSentSuccessfully);
             error = (TBMgrError)err;
-            if (_appHelper.HPSausageService != null)
+            if (_appHelper.HPUsageTrackingService != null)
             {
                 if (error == TBMgrError.TBGUI_SUCCESS)
                 {
-                    _appHelper.HPSausageService.LogUsage(enDAttrinbuteAppUsageType.D_6, _appHelper.HPSausageService.enD_6_SUCCESS.ToString());
+                    _appHelper.HPUsageTrackingService.LogUsage(enDAttrinbuteAppUsageType.D_6, _appHelper.HPUsageTrackingService.enD_6_SUCCESS.ToString());
                 }
                 else
                 {
-                    _appHelper.HPSausageService.LogUsage(enDAttrinbuteAppUsageType.D_6, _appHelper.HPSausageService.enD_6_FAILED.ToString());
+                    _appHelper.HPUsageTrackingService.LogUsage(enDAttrinbuteAppUsageType.D_6, _appHelper.HPUsageTrackingService.enD_6_FAILED.ToString());
                 }
             }
             return error;
