@@ -629,7 +629,7 @@ namespace tbmgr.Common
         protected void EnableWinAuthListener()
         {
 
-            //GUI-KR-12-039 - must have a driver that can communicate with the TPM driver.
+            // must have a driver that can communicate with the TPM driver.
             if (!_appHelper.CommandLineService.HasValidDPCSPath)
             {
                 return;
@@ -974,7 +974,7 @@ namespace tbmgr.Common
 
         public void DoWindowsAuthentication(Object sender, WinAuthEventArgs e)
         {
-            //GUI-KR-12-039 - must have a driver that can communicate with the TPM driver.
+            // must have a driver that can communicate with the TPM driver.
             if (_appHelper == null 
                 || _appHelper.WindowsAuthenticate == null  
                 || !_appHelper.CommandLineService.HasValidDPCSPath 
@@ -1025,7 +1025,7 @@ namespace tbmgr.Common
         {
             TcDebug.Start();
             // We need to wipe out all of the workitems since we will take care of this in GUI startup.
-            //GUI-KR-13-012 Need to remove all workitems for single TB
+            // Need to remove all workitems for single TB
             _appHelper.TBProxy.ClearAllShellWorkItems();
             TcDebug.End();
         }
@@ -2094,7 +2094,7 @@ namespace tbmgr.Common
             {
                 _processWindow.Close();
             }
-            //GUI-KR-13-007 - Need to set back to the main window covers the old Auth window after Cancel. 
+            // Need to set back to the main window covers the old Auth window after Cancel. 
             if (_appHelper.TheCurrentRunningView != null && _appHelper.TheCurrentRunningView == _appHelper.TheMotherView)
             {
                 WinIdle.SetForegroundWindow(_appHelper.TheCurrentRunningView.Handle);

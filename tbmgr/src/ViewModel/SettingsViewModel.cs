@@ -1162,7 +1162,7 @@ namespace tbmgr.ViewModel
 					// name and e-mail back through the proxy.
 					_appHelper.TBProxy.SaveUserProfileSettings(_name, _emailAddress);
 
-					//Bug1351318-TC 7.1.0.7, UserProfileFullname did not get updated in title bar after restoring.
+					//UserProfileFullname did not get updated in title bar after restoring.
 					this.CurrentUserFullNameEmail = _name + "\r" + _emailAddress;
 				}
 				catch (TBMException ex)
@@ -1594,7 +1594,7 @@ namespace tbmgr.ViewModel
 
 
 		/// <summary>
-		/// Bug 1294612:Restored, then db cannot be opened anymore -- remove store to retry
+		/// Restored, then db cannot be opened anymore -- remove store to retry
 		/// Add RES_TBMException_ErrMsg_RestoreBadPSW
 		/// </summary>
 		public string RES_TBMException_ErrMsg_RestoreBadPSW
