@@ -60,7 +60,7 @@ namespace LorneNo
 				tbmgr.Service.MailDebug.WriteLine("new message now");
 				MailItem mailItem = Inspector.CurrentItem as MailItem;
 				
-				MailService.MailItemWrapper tmp = new MailService.MailItemWrapper((MailItem)mailItem);
+				MailService.MailItemWrapper tmp = new MailService.MailItemWrapper(mailItem);
 				MailService.curMailItems.Add(tmp);
 			}
 		}
@@ -273,7 +273,7 @@ namespace LorneNo
 			mailItem.HTMLBody = sendItem.body;
 			
 
-			Microsoft.Office.Interop.Outlook.Account senderAccount = (Microsoft.Office.Interop.Outlook.Account)GetMatchedAccount(sendItem.sendingAccount);
+			Microsoft.Office.Interop.Outlook.Account senderAccount = GetMatchedAccount(sendItem.sendingAccount);
 			if(senderAccount != null)
 			{
 				mailItem.SendUsingAccount = senderAccount;
@@ -298,11 +298,10 @@ namespace LorneNo
 				fs.Write(info, 0, info.Length);
 				fs.Close();
              
-				// 1 is the by-value attachment type. The content is copied into the item, which is
-				// why the temp file can be deleted right after Add.
-				int temp = 1;
+				// The content is copied into the item by value, which is why the temp file can be
+				// deleted right after Add.
              
-				mailItem.Attachments.Add(path, temp, Type.Missing, sendItem.attachmentName);
+				mailItem.Attachments.Add(path, OlAttachmentType.olByValue, Type.Missing, sendItem.attachmentName);
 				File.Delete(path);
 			}
           
@@ -619,7 +618,7 @@ namespace LorneNo
 			sendItem.invitationids.Add((int)letter.invitationId);
 
 			
-			ret = ThisAddIn.constructMailBodySubjectAttachment((enEmailType)letter.type, letter.tbName, letter.sender, ref sendItem);
+			ret = ThisAddIn.constructMailBodySubjectAttachment(letter.type, letter.tbName, letter.sender, ref sendItem);
 			MailDebug.End(ret);
 			return ret;
 		}
@@ -785,7 +784,7 @@ namespace LorneNo
 				{
 					// The value starts at 0, ConfirmAutomatically, and keeps that value if the
 					// settings call does not set it.
-					ValueType confirmType = (ConfirmationEnum)0;
+					ValueType confirmType = ConfirmationEnum.ConfirmAutomatically;
 
 					ret = tbbkProxy.GetIntSettings(tbmgcpp.enTBIntSetting.SETTINGS_TBMGR_CONFIRMATION, ref confirmType);
 					ConfirmationEnum realconfirmType = (ConfirmationEnum)confirmType;
@@ -845,15 +844,15 @@ namespace LorneNo
 				process.StartInfo.FileName = creoexepath;
 				process.StartInfo.WorkingDirectory = ThisAddIn.tmpPath;
 				string text = "";
-				if(cmd == 1)
+				if(cmd == RE_INVITER_INVITATION)
 				{
 					text = "-tbi";
 				}
-				else if(cmd == 2)
+				else if(cmd == RE_INVITEE_ACCEPTANCE)
 				{
 					text = "-tba";
 				}
-				else if(cmd == 3)
+				else if(cmd == RE_INVITER_CONFIRMATION)
 				{
 					text = "-tbc";
 				}
@@ -871,11 +870,11 @@ namespace LorneNo
 		private int IsExchangeFile(string filename)
 		{
 			if(filename.EndsWith(".tmi", true, null))
-				return (int)RE_INVITER_INVITATION;
+				return RE_INVITER_INVITATION;
 			if(filename.EndsWith(".tma", true, null))
-				return (int)RE_INVITEE_ACCEPTANCE;
+				return RE_INVITEE_ACCEPTANCE;
 			if(filename.EndsWith(".tmc", true, null))
-				return (int)RE_INVITER_CONFIRMATION;
+				return RE_INVITER_CONFIRMATION;
 			return 0;
 		}
 		

@@ -724,7 +724,7 @@ namespace tbmgr.Service
                 attachment.Close();
                 object fileMissing = Type.Missing;
                 Attachments attachments = mail.Attachments;
-                attachments.Add(fullName, 1, fileMissing, sendItem.attachmentName);
+                attachments.Add(fullName, OlAttachmentType.olByValue, fileMissing, sendItem.attachmentName);
                 File.Delete(fullName);
             }
           
