@@ -1568,19 +1568,19 @@ namespace tbmgr.ViewModel
             // replacing UserContactsList drops it.
             view.Filter = delegate(object item)
             {
-                UserContactRepository contatorm = (UserContactRepository)item;
+                UserContactRepository contact = (UserContactRepository)item;
 
-                return contatorm.Name.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0 ||
-                        contatorm.Email.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0;
+                return contact.Name.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0 ||
+                        contact.Email.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0;
             };
             
             ListCollectionView viewOAuth = (ListCollectionView)CollectionViewSource.GetDefaultView(OAuthContactsList);
             viewOAuth.Filter = delegate(object item)
             {
-                UserContactRepository contatorm = (UserContactRepository)item;
+                UserContactRepository contact = (UserContactRepository)item;
 
-                return contatorm.Name.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0 ||
-                        contatorm.Email.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0;
+                return contact.Name.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0 ||
+                        contact.Email.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0;
             };
         }
 
