@@ -257,9 +257,8 @@ namespace tbmgr.Service
             _fileFolderParam.CommandLine = arg;
 
             // parse command line
-            string strParseOption = arg;
             // The text before the first quote is the option, and the text after it is the path.
-            string[] strArr = strParseOption.Split('"');
+            string[] strArr = arg.Split('"');
             if (strArr[0] != null)
             {
                 // for new DP specific command lines with parameters in GUID form

@@ -56,12 +56,10 @@ namespace tbmgr.Service
         /// </summary>
         public void ParsePathsToLists()
         {
-            string fullint = CommandLine;
-
             // Splitting on the double quote makes markers and paths alternate. For example,
             // -x"{G}"C:\a" splits into -x, {G}, C:\a and an empty field, so C:\a goes to the list
             // chosen by {G}. Index 0 is the text before the first quote and is skipped.
-            string[] strArr = fullint.Split('"');
+            string[] strArr = CommandLine.Split('"');
 
             for (int i = 1; i < strArr.Length; i++)
             {

@@ -91,8 +91,7 @@ namespace tbmgr.Service
             // "8.2.1". If the text holds no '8', the whole text is kept.
             int charLocation = Math.Max(_appVersion.IndexOf('8'), 0);
             int charRightLength = _appVersion.Length - charLocation;
-            string sRight = _appVersion.Substring(charLocation, charRightLength);
-            _appVersion = sRight;
+            _appVersion = _appVersion.Substring(charLocation, charRightLength);
             _appProductName = _appHelper.LocalizationService.GetString("SettingUC_About_ProductName");
             if (_report != null)
             {

@@ -811,8 +811,7 @@ namespace tbmgr.Service
             {
                 string contactname = "";
                 string contactemail = "";
-                string tempsubstr = firstcuts[i].Substring(firstcuts[i].IndexOf("<title") + 6, firstcuts[i].Length - firstcuts[i].IndexOf("<title") - 6);
-                contactname = tempsubstr;
+                contactname = firstcuts[i].Substring(firstcuts[i].IndexOf("<title") + 6, firstcuts[i].Length - firstcuts[i].IndexOf("<title") - 6);
                 if (contactname != null && contactname.Trim() != "")
                 {
                     contactname = contactname.Substring(contactname.IndexOf(">") + 1, contactname.IndexOf("</title>") - contactname.IndexOf(">") - 1);
@@ -908,9 +907,9 @@ namespace tbmgr.Service
             if (oAuthBrowser == null)
                 return;
 
-            // TheCurrentRunningView must be a Window or this cast throws. ShowDialog makes the
-            // sign-in modal over it and blocks the caller until it closes.
-            Window parentWindowObject = (Window)_appHelper.TheCurrentRunningView;
+            // ShowDialog makes the sign-in modal over TheCurrentRunningView and blocks the caller
+            // until it closes.
+            Window parentWindowObject = _appHelper.TheCurrentRunningView;
             oAuthBrowser.Owner = parentWindowObject;
             oAuthBrowser.ShowDialog();
         }

@@ -1640,7 +1640,7 @@ namespace tbmgr.Service
             }
 
             // if they chose the auto-confirm setting, we need to go ahead and confirm any pending invites
-            if (confirmationBehavior == 0)
+            if (confirmationBehavior == (int)ConfirmationEnum.ConfirmAutomatically)
             {
                 // Runs only after the setting is stored. Its result is not returned, and its
                 // failures do not undo the setting.
@@ -3318,8 +3318,7 @@ namespace tbmgr.Service
         {
             get
             {
-                string filename = FindPathInReg("outlook.exe");
-                return filename;
+                return FindPathInReg("outlook.exe");
             }
         }
 
@@ -3482,8 +3481,7 @@ namespace tbmgr.Service
             //Validate email address format.
             string patternForEmailAddress = "\\w+([-+.]\\w+)*@\\w+([-.]\\w+)*\\.\\w+([-.]\\w+)*";
 
-            string emailReceiver = emailAddress;
-            if (!Regex.IsMatch(emailReceiver, patternForEmailAddress))
+            if (!Regex.IsMatch(emailAddress, patternForEmailAddress))
             {
                 throw new TBMException(TBMgrError.TBGUI_SMTP_INVALID_EMAIL_ADDRESS, _appHelper.ProductName);
             }

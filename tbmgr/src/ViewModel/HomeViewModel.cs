@@ -34,7 +34,7 @@ namespace tbmgr.ViewModel
                 BackupAuthViewModel vm = new BackupAuthViewModel(_appHelper);
                 
                 authwin.DataContext = vm;
-                ((Window)authwin).SizeToContent = SizeToContent.Height;
+                authwin.SizeToContent = SizeToContent.Height;
                 
                 // The dialog is shown again, up to three times, until the view model reports a
                 // valid backup password. Closing it three times without one leaves the status
@@ -603,7 +603,7 @@ namespace tbmgr.ViewModel
             {
                 // The current view model is reset before the message box is shown, so the box is
                 // tied to this screen.
-                _appHelper.CurrentVM = (ViewModelBase)this;
+                _appHelper.CurrentVM = this;
                 _appHelper.MesgBox.Show(ex.ErrorMesg);
             }
         }

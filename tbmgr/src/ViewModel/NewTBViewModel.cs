@@ -207,7 +207,7 @@ namespace tbmgr.ViewModel
 
             if (_workItem.type == tbmcpp::enWorkItemType.TBACTION_NEW_TOMBOY)
             {
-                string clpStr = _workItem.content as string;
+                string clpStr = _workItem.content;
 
                 if (_appHelper != null && _appHelper.TBProxy != null)
                 {
