@@ -124,6 +124,7 @@ namespace Tests
             Side("invitee");
             Assert.Equal(0, _proxy.TBSetupFromFile(Write("Project.tmc", confirmation.attachment), ref item, ref info));
             Assert.Equal(enExchangeStatus.ES_NEW_CONFIRMED, info.invitation.state);
+            Assert.Equal(-10218, _proxy.TBAccept(info, item.content, ref acceptance));
             uiConfirmationInfo done = null;
             Assert.Equal(0, _proxy.TBCompleteConfirmation(item.content, ref done));
             _proxy.ListMembers(joinedId, ref members);
@@ -249,8 +250,8 @@ namespace Tests
             _proxy.TBSetupFromFile(Write("Project.tmi", letter.attachment), ref item, ref info);
             long olga = info.inviter.userId;
             uiTBRepository row = SharedRow(olga);
-            Assert.Equal(new object[] { -1L, false, enMemberShipOrInvitationStatus.INVITED_TO_TB, item.workItemId },
-                new object[] { row.dbTb.tbId, row.isMine, row.memberStatus, row.workItem.workItemId });
+            Assert.Equal(new object[] { -1L, false, enMemberShipOrInvitationStatus.INVITED_TO_TB, enInviteeActions.ACCEPT_INVITATION, item.workItemId },
+                new object[] { row.dbTb.tbId, row.isMine, row.memberStatus, row.inviteeActions, row.workItem.workItemId });
             Assert.Equal(0, _proxy.TBSetupFromDatabase(row.workItem, ref info));
             Assert.Equal(0, _proxy.TBAccept(info, row.workItem.content, ref letter));
             row = SharedRow(olga);

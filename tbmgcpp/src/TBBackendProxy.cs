@@ -329,11 +329,11 @@ namespace tbmgcpp
 			tbRepItem.isMine = isMine; // Yes/No
 			if (tbRepItem.isMine)
 			{
-				SetInvitationAndActionStateForInvitee((DBInvitation.tState) exchangeInfo.invitation.state, tbRepItem);
+				SetInvitationAndActionStateForInviter((DBInvitation.tState) exchangeInfo.invitation.state, tbRepItem);
 			}
 			else
 			{
-				SetInvitationAndActionStateForInviter((DBInvitation.tState) exchangeInfo.invitation.state, tbRepItem);
+				SetInvitationAndActionStateForInvitee((DBInvitation.tState) exchangeInfo.invitation.state, tbRepItem);
 			}
 			
             // Wraps the native work item pointer; the method always returns 0.
@@ -407,6 +407,11 @@ namespace tbmgcpp
                             return hRes;
                         }
                         break;
+                    }
+                // A verified or completed exchange has nothing left to accept.
+                default:
+                    {
+                        return -10218;
                     }
             }
 
