@@ -1,11 +1,13 @@
 // Tests of tcshext, the helper that the Explorer verbs and the exchange files start: the jobs
 // that run without WPF (exchange file, folder removal, SMTP sending), through the helper's own
 // classes. Its windows, view models and App need WPF and are not loaded here.
+extern alias tbmgrexe;
 using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Mail;
 using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -16,6 +18,7 @@ using tcshext.Common;
 using tcshext;
 using tcshext.Exceptions;
 using tcshext.Service;
+using MimeKit;
 using Xunit;
 
 namespace Tests
@@ -449,6 +452,56 @@ namespace Tests
             catch (SocketException)
             {
                 return false;
+            }
+        }
+
+        /// <summary>
+        /// The CDO sender of tcshext and its copy in tbmgr, as SendEmailSMTP uses them for implicit SSL.
+        /// </summary>
+        [Theory]
+        [InlineData("tcshext")]
+        [InlineData("tbmgr")]
+        public void SmtpClientCDOSendsTextHtmlAndAttachmentAsGiven_AndReportsAFailedSend(string program)
+        {
+            int port = FreePort();
+            string mailbox = Path.Combine(_root, "mailbox");
+            Process server = StartMailServer(port, mailbox);
+            SynchronizationContext context = SynchronizationContext.Current;
+            try
+            {
+                dynamic client = program == "tbmgr" ? (object)new tbmgrexe::tbmgr.Common.SmtpClientCDO() : new tcshext.Common.SmtpClientCDO();
+                // Nothing is being sent, so there is nothing to cancel.
+                client.SendAsyncCancel();
+                client.Host = "127.0.0.1";
+                client.Port = port;
+                byte[] picture = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 0x00, 0xFF, 0xFE, 0x80 };
+                MailMessage text = new MailMessage("owner@example.test", "invitee@example.test", "Projects", "Grüße aus Köln");
+                text.Attachments.Add(new System.Net.Mail.Attachment(new MemoryStream(picture), "plan.png"));
+                client.Send(text);
+                client.Send(new MailMessage("owner@example.test", "invitee@example.test", "Projects", "<p>Welcome</p>") { IsBodyHtml = true });
+
+                MimeMessage[] received = Directory.GetFiles(Path.Combine(mailbox, "new")).Select(f => MimeMessage.Load(f)).OrderBy(m => m.Attachments.Count()).ToArray();
+                Assert.Equal("<p>Welcome</p>", received[0].HtmlBody.Trim());
+                Assert.Equal("Grüße aus Köln", received[1].TextBody.Trim());
+                MemoryStream attached = new MemoryStream();
+                ((MimePart)Assert.Single(received[1].Attachments)).Content.DecodeTo(attached);
+                Assert.Equal(picture, attached.ToArray());
+
+                // No server: Send throws, and SendAsync completes without a SendCompleted subscriber.
+                client.Port = FreePort();
+                Assert.ThrowsAny<Exception>(() => { client.Send(text); });
+                QueueContext dispatcher = new QueueContext();
+                SynchronizationContext.SetSynchronizationContext(dispatcher);
+                client.SendAsync(text, "SMTP_EMAIL");
+                Action completed;
+                Assert.True(dispatcher.Posted.TryTake(out completed, 30000));
+                completed();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+                server.Kill();
+                server.WaitForExit();
             }
         }
 

@@ -94,8 +94,8 @@ namespace tbmgr.Common
         }
 
         /// <summary>
-        /// Runs on the calling thread. Failures are caught in BgDoWork and not rethrown, so this
-        /// returns normally even when sending fails.
+        /// Runs on the calling thread. A failure that BgDoWork caught is thrown again here, as
+        /// SmtpClient.Send throws it.
         /// </summary>
         public void Send(MailMessage message)
         {
@@ -104,6 +104,10 @@ namespace tbmgr.Common
             DoWorkEventArgs args = new DoWorkEventArgs(new object());
 
             BgDoWork(null, args);
+            if (args.Result != null)
+            {
+                throw (Exception)args.Result;
+            }
         }
 
         protected void BgDoWork(Object o, DoWorkEventArgs args)
@@ -131,9 +135,9 @@ namespace tbmgr.Common
                 TcDebug.WriteLine("To:");
                 TcDebug.WriteLine(msg.To);
 
-                // us-ascii everywhere except Yahoo hosts, where the text charset follows the UI
+                // utf-8 everywhere except Yahoo hosts, where the text charset follows the UI
                 // culture.
-                string charset = "us-ascii";
+                string charset = "utf-8";
                 if (_host.Contains(".mail.yahoo."))
                 {
                     string sLang = Thread.CurrentThread.CurrentUICulture.ToString();
@@ -209,7 +213,14 @@ namespace tbmgr.Common
                         charset = "ISO-8859-11"; 
                 }
 
-                msg.TextBody = _message.Body;
+                if (_message.IsBodyHtml)
+                {
+                    msg.HTMLBody = _message.Body;
+                }
+                else
+                {
+                    msg.TextBody = _message.Body;
+                }
                 msg.TextBodyPart.ContentTransferEncoding = "quoted-printable";
                 msg.TextBodyPart.ContentMediaType = "text/plain";
                 msg.TextBodyPart.Charset = charset;
@@ -268,11 +279,9 @@ namespace tbmgr.Common
 
                 foreach (System.Net.Mail.Attachment file in _message.Attachments)
                 {
-                    String attachment;
-                    // The attachment is decoded as text and written back through a StreamWriter,
-                    // so the file holds the re-encoded text.
-                    using (StreamReader strem = new StreamReader(file.ContentStream))
-                        attachment = strem.ReadToEnd();
+                    // The attachment's bytes are copied as they are.
+                    MemoryStream attachment = new MemoryStream();
+                    file.ContentStream.CopyTo(attachment);
 
                     String strAttachmentfile = Path.GetTempPath();
                     // GetTempPath already ends with a separator, so this path has a doubled
@@ -287,8 +296,7 @@ namespace tbmgr.Common
                     {
                         using (FileStream fs = File.Create(strAttachmentfile))
                         {
-                            using (StreamWriter sw = new StreamWriter(fs))
-                                sw.Write(attachment);
+                            attachment.WriteTo(fs);
                             fs.Close();
 
                             msg.AddAttachment(strAttachmentfile, null, null);
@@ -322,8 +330,7 @@ namespace tbmgr.Common
 
         /// <summary>
         /// Reports the worker's own error if there is one, otherwise the exception stored in
-        /// Result. SendCompleted is raised without a null check, so it needs a subscriber before
-        /// SendAsync.
+        /// Result, to the SendCompleted subscribers if there are any.
         /// </summary>
         protected void BgWorkDone(object o, RunWorkerCompletedEventArgs args)
         {
@@ -331,15 +338,19 @@ namespace tbmgr.Common
             AsyncCompletedEventArgs mailArgs = new AsyncCompletedEventArgs(
                 args.Error == null ? (Exception)args.Result : args.Error, args.Cancelled, _userState);
 
-            SendCompleted(this, mailArgs);
+            SendCompleted?.Invoke(this, mailArgs);
         }
 
         /// <summary>
-        /// Call only after SendAsync has created _worker. CancelAsync only sets
+        /// Does nothing before SendAsync has created _worker. CancelAsync only sets
         /// CancellationPending, and BgDoWork never checks it.
         /// </summary>
         public void SendAsyncCancel()
         {
+            if (_worker == null)
+            {
+                return;
+            }
             TcDebug.Start(_worker.WorkerSupportsCancellation.ToString());
 
             try

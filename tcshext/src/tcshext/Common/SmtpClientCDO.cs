@@ -102,9 +102,13 @@ namespace tcshext.Common
 		{
 			this._message = message;
 			System.ComponentModel.DoWorkEventArgs args = new System.ComponentModel.DoWorkEventArgs(new object());
-			// Runs the worker body on the caller's thread. A failure is stored in args.Result, not
-			// rethrown, so Send itself does not report errors.
+			// Runs the worker body on the caller's thread. A failure stored in args.Result is thrown
+			// again, as SmtpClient.Send throws it.
 			BgDoWork(null, args);
+			if (args.Result != null)
+			{
+				throw (Exception)args.Result;
+			}
 		}
 
 		/// <summary>
@@ -138,9 +142,9 @@ namespace tcshext.Common
 				msg.To = toAddress;
 				TcDebug.WriteLine("To:");
 				TcDebug.WriteLine(msg.To);
-				string charset = "us-ascii";
+				string charset = "utf-8";
 				// The charset is chosen only for hosts containing ".mail.yahoo."; every other host
-				// keeps us-ascii.
+				// keeps utf-8.
 				if (this._host.Contains(".mail.yahoo."))
 				{
 					// The culture name is lowercased before matching. For example "zh-TW" becomes
@@ -232,7 +236,14 @@ namespace tcshext.Common
 						charset = "ISO-8859-11";
 					}
 				}
-				msg.TextBody = _message.Body;
+				if (_message.IsBodyHtml)
+				{
+					msg.HTMLBody = _message.Body;
+				}
+				else
+				{
+					msg.TextBody = _message.Body;
+				}
 				msg.TextBodyPart.ContentTransferEncoding = "quoted-printable";
 				msg.TextBodyPart.ContentMediaType = "text/plain";
 				msg.TextBodyPart.Charset = charset;
@@ -287,11 +298,8 @@ namespace tcshext.Common
 				// name.
 				foreach (System.Net.Mail.Attachment attachment in this._message.Attachments)
 				{
-					string fileContent;
-					using (var reader = new StreamReader(attachment.ContentStream))
-					{
-						fileContent = reader.ReadToEnd();
-					}
+					var fileContent = new MemoryStream();
+					attachment.ContentStream.CopyTo(fileContent);
 					var tmpFile = Path.GetTempPath();
 					tmpFile = tmpFile + @"\" + attachment.Name;
 					File.Delete(tmpFile);
@@ -299,10 +307,7 @@ namespace tcshext.Common
 					{
 						using (var fs = File.Create(tmpFile))
 						{
-							using (var writer = new StreamWriter(fs))
-							{
-								writer.Write(fileContent);
-							}
+							fileContent.WriteTo(fs);
 							fs.Close();
 							msg.AddAttachment(tmpFile, null, null);
 						}
@@ -341,7 +346,7 @@ namespace tcshext.Common
 			// A worker error takes precedence over the exception stored in Result. The caller's
 			// userState is passed back unchanged.
 			System.ComponentModel.AsyncCompletedEventArgs asyncCompletedEventArgs = new System.ComponentModel.AsyncCompletedEventArgs((args.Error == null) ? (Exception)args.Result : args.Error, args.Cancelled, _userState);
-			SendCompleted(this, asyncCompletedEventArgs);
+			SendCompleted?.Invoke(this, asyncCompletedEventArgs);
 		}
 
 		/// <summary>
@@ -349,7 +354,10 @@ namespace tcshext.Common
 		/// </summary>
 		public void SendAsyncCancel()
 		{
-			_worker.CancelAsync();
+			if (_worker != null)
+			{
+				_worker.CancelAsync();
+			}
 		}
 	}
 }
