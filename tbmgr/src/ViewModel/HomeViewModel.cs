@@ -30,18 +30,17 @@ namespace tbmgr.ViewModel
             // Any other result, success included, counts as verified.
             if (TBMgrError.TBGUI_PWDDPAPI_MADE_BACKUP_ASK_USER_TO_RECOVER == error)
             {
-                View.BackupAuthWindow authwin = new View.BackupAuthWindow();
                 BackupAuthViewModel vm = new BackupAuthViewModel(_appHelper);
                 
-                authwin.DataContext = vm;
-                authwin.SizeToContent = SizeToContent.Height;
-                
-                // The dialog is shown again, up to three times, until the view model reports a
+                // A new dialog is shown, up to three times, until the view model reports a
                 // valid backup password. Closing it three times without one leaves the status
                 // unverified.
                 int num_tries = 3;
                 for (int i = 0; i < num_tries; ++i)
                 {
+                    View.BackupAuthWindow authwin = new View.BackupAuthWindow();
+                    authwin.DataContext = vm;
+                    authwin.SizeToContent = SizeToContent.Height;
                     authwin.ShowDialog();
                     
                     if (vm.IsBackupPasswordValid)

@@ -89,11 +89,14 @@ namespace tbmgr.ViewModel
                     _appHelper.TBProxy.GetConfirmationSetting(out confirm);
                     SelectedConfirmation = (ConfirmationEnum)confirm;
 
-                    // _ID keeps its previous value when UITbMember is null. For a fresh view model
-                    // that value is 0, and the queries below then use that ID.
+                    // _ID is 0 when UITbMember is null, and the queries below then use that ID.
                     if (member.UITbMember != null)
                     {
                         _ID = member.UITbMember.userId;
+                    }
+                    else
+                    {
+                        _ID = 0;
                     }
 
                     Name = member.Name;
