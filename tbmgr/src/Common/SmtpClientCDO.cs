@@ -279,10 +279,6 @@ namespace tbmgr.Common
 
                 foreach (System.Net.Mail.Attachment file in _message.Attachments)
                 {
-                    // The attachment's bytes are copied as they are.
-                    MemoryStream attachment = new MemoryStream();
-                    file.ContentStream.CopyTo(attachment);
-
                     String strAttachmentfile = Path.GetTempPath();
                     // GetTempPath already ends with a separator, so this path has a doubled
                     // backslash, which Windows accepts.
@@ -296,7 +292,8 @@ namespace tbmgr.Common
                     {
                         using (FileStream fs = File.Create(strAttachmentfile))
                         {
-                            attachment.WriteTo(fs);
+                            // The attachment's bytes are copied as they are.
+                            file.ContentStream.CopyTo(fs);
                             fs.Close();
 
                             msg.AddAttachment(strAttachmentfile, null, null);

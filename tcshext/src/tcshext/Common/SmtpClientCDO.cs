@@ -298,8 +298,6 @@ namespace tcshext.Common
 				// name.
 				foreach (System.Net.Mail.Attachment attachment in this._message.Attachments)
 				{
-					var fileContent = new MemoryStream();
-					attachment.ContentStream.CopyTo(fileContent);
 					var tmpFile = Path.GetTempPath();
 					tmpFile = tmpFile + @"\" + attachment.Name;
 					File.Delete(tmpFile);
@@ -307,7 +305,7 @@ namespace tcshext.Common
 					{
 						using (var fs = File.Create(tmpFile))
 						{
-							fileContent.WriteTo(fs);
+							attachment.ContentStream.CopyTo(fs);
 							fs.Close();
 							msg.AddAttachment(tmpFile, null, null);
 						}
